@@ -1,0 +1,104 @@
+using FtData;
+using PriteZo;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace FtCore
+{
+    /// <summary>
+    /// Keeps pressure and flow readings fresh by querying every configured sensor every 100 ms.
+    /// FermentManager reads the results from each collector's StatusDict.
+    /// </summary>
+    public class SignalManager
+    {
+        private static Thread mThread;
+        private static bool mIsRun;
+        private static bool mUpdate = true;
+
+        public class SignalInfo
+        {
+            public const int KIND_PRESSURE = 0;
+            public const int KIND_FLOW = 1;
+
+            public int ComId { get; set; }
+
+            public int Addr { get; set; }
+
+            public int Kind { get; set; }
+        }
+
+        private static List<SignalInfo> mSignals = new List<SignalInfo>();
+
+        private static void task()
+        {
+            while (mIsRun)
+            {
+                try
+                {
+                    if (mUpdate)
+                    {
+                        mSignals.Clear();
+                        foreach (FtData.Models.FermentModel ferment in FermentData.GetList())
+                        {
+                            // Here ComId holds the tank's SignalId, the id of the collector port,
+                            // not its I/O port.
+                            if (ferment.SignalId > 0)
+                            {
+                                if (ferment.PressureAddr > 0)
+                                    mSignals.Add(new SignalInfo()
+                                    {
+                                        ComId = ferment.SignalId,
+                                        Addr = ferment.PressureAddr,
+                                        Kind = 0
+                                    });
+                                if (ferment.FlowAddr > 0)
+                                    mSignals.Add(new SignalInfo()
+                                    {
+                                        ComId = ferment.SignalId,
+                                        Addr = ferment.FlowAddr,
+                                        Kind = 1
+                                    });
+                            }
+                        }
+                        mUpdate = false;
+                    }
+                    // One failing collector throws out of the loop, which skips the remaining
+                    // sensors until the next pass.
+                    foreach (SignalInfo mSignal in mSignals)
+                    {
+                        SignalCollecter signal = DeviceManager.GetSignal(mSignal.ComId);
+                        if (mSignal.Kind == 0)
+                            signal.GetPressure(mSignal.Addr);
+                        else if (mSignal.Kind == 1)
+                            signal.GetFlow(mSignal.Addr);
+                    }
+                }
+                catch (Exception) { }
+                Thread.Sleep(100);
+            }
+        }
+
+        public static void Start()
+        {
+            if (mIsRun)
+                return;
+            mIsRun = true;
+            mThread = new Thread(new ThreadStart(task));
+            mThread.Start();
+        }
+
+        public static void Stop()
+        {
+            mIsRun = false;
+        }
+
+        /// <summary>
+        /// The sensor list is only rebuilt on the loop's next pass.
+        /// </summary>
+        public static void Update()
+        {
+            mUpdate = true;
+        }
+    }
+}
