@@ -74,7 +74,8 @@ namespace FtData
         public static bool CanDel(int id)
         {
             var db = GetDb();
-            return true;
+            // 定时任务引用的分区不能删除
+            return db.Queryable<TimingModel>().Where(t => t.PartitionId == id).Count() == 0;
         }
     }
 }
