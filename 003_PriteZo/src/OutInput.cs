@@ -3,7 +3,7 @@ namespace PriteZo
     /**
      * 开出开入输出
      * */
-    public abstract class OutInput : SerialDeviceBase
+    public abstract class OutInput : Com
     {
         /// <summary>
         /// Channel numbers are 1-based. Status getters read only cached state, and a channel never

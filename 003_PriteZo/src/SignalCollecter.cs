@@ -7,7 +7,7 @@ namespace PriteZo
     /**
      * 信号采集器
      * */
-    public class SignalCollecter : SerialDeviceBase
+    public class SignalCollecter : Com
     {
         public Dictionary<int, SignalStatus> StatusDict
         {

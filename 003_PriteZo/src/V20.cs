@@ -6,7 +6,7 @@ namespace PriteZo
     /**
      * 变频器V20
      * */
-    public class SpeedDrive : SerialDeviceBase
+    public class V20 : Com
     {
         public const int DEFAULT_BAUD = 9600;
 
@@ -141,15 +141,14 @@ namespace PriteZo
                     {
                         Modbus.Device.ModbusSerialMaster master = Modbus.Device.ModbusSerialMaster.CreateRtu(Port);
                         master.Transport.ReadTimeout = TIME_OUT; //修改超时时间
-                        // Register 53 equal to 1 means the drive reports an error. Any other value
-                        // returns false.
+                        // Register 53 equal to 1 means the drive reports an error.
                         ushort[] registers = master.ReadHoldingRegisters((Byte)addr, 53, 1); //检测错误
-                        if (registers[0] == 1)
+                        mIsError[addr] = registers[0] == 1;
+                        if (mIsError[addr])
                         {
-                            succ = true;
-                            mIsError[addr] = succ;
                             mIsReady[addr] = false;
                         }
+                        succ = true;
                     }
                     catch (Exception )
                     {
@@ -163,8 +162,6 @@ namespace PriteZo
                     succ = true;
                 }
 
-                // This overwrites line 461's flag. A read with no error reported also leaves
-                // mFault true, because succ stays false.
                 mFault[addr] = !succ;
                 return succ;
             }

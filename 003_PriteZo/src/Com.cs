@@ -7,7 +7,7 @@ namespace PriteZo
     /// Base for the serial Modbus devices. One SerialPort is shared by every slave address on the
     /// line, so subclasses take a lock on themselves around each transaction.
     /// </summary>
-    public class SerialDeviceBase
+    public class Com
     {
         private SerialPort mPort;
         private String mPortName;

@@ -6,30 +6,25 @@ namespace PriteZo
     /**
      * 开关量
      * */
-    public class CoilBoard : OutInput
+    public class Zs : OutInput
     {
         /// <summary>
-        /// Re-applied in BeforeConnect after the base setup.
+        /// Runs at 38400, above the base's 9600 default.
         /// </summary>
-        public const int DEFAULT_BAUD = 9600;
+        public const int DEFAULT_BAUD = 38400;
 
         public const int TIMEOUT = 500;
 
-        private	const bool OPEN = true;
+        public const int NUM = 48;
 
-        private const bool CLOSE = false;
-
-        public const int NUM = 36;
-
-        /// <summary>
-        /// Cache keyed by slave address, then by 1-based channel.
-        /// </summary>
         private Dictionary<int, Dictionary<int, bool>> mNumStatus = new Dictionary<int, Dictionary<int, bool>>();
+
         private Dictionary<int, Dictionary<int, bool>> mInputStatus = new Dictionary<int, Dictionary<int, bool>>();
-        
+
         private Dictionary<int, bool> mFault = new Dictionary<int, bool>();
 
-        protected override void BeforeConnect() {
+        protected override void BeforeConnect()
+        {
             base.BeforeConnect();
             Port.BaudRate = DEFAULT_BAUD;
         }
@@ -55,16 +50,13 @@ namespace PriteZo
                     {
                         Modbus.Device.ModbusSerialMaster master = Modbus.Device.ModbusSerialMaster.CreateRtu(Port);
                         master.Transport.ReadTimeout = TIMEOUT; //修改超时时间
-                        // Channel num maps to coil num-1.
-                        master.WriteSingleCoil((Byte)addr, (ushort)(num - 1), OPEN);
-                        // The cache is updated only after the write returns, so a failed write
-                        // leaves the old state.
+                        // Each output is a holding register at num-1, where 1 is on and 0 is off.
+                        master.WriteSingleRegister((Byte)addr, (ushort)(num - 1), 1);
                         if (!mNumStatus.ContainsKey(addr))
                         {
-                            mNumStatus.Add(addr, new Dictionary<int, bool>());
+                            mNumStatus[addr] = new Dictionary<int, bool>();
                         }
-                        mNumStatus[addr][num] = OPEN;
-
+                        mNumStatus[addr][num] = true;
                         succ = true;
                     }
                     catch (Exception )
@@ -76,15 +68,13 @@ namespace PriteZo
                 else if (ImitateMode) {
                     if (!mNumStatus.ContainsKey(addr))
                     {
-                        mNumStatus.Add(addr, new Dictionary<int, bool>());
+                        mNumStatus[addr] = new Dictionary<int, bool>();
                     }
-                    mNumStatus[addr][num] = OPEN;
-
+                    mNumStatus[addr][num] = true;
                     succ = true;
                 }
-                // Failure also covers the case with no port and no imitation mode.
-                mFault[addr] = !succ;
 
+                mFault[addr] = !succ;
                 return succ;
             }
         }
@@ -100,13 +90,12 @@ namespace PriteZo
                     {
                         Modbus.Device.ModbusSerialMaster master = Modbus.Device.ModbusSerialMaster.CreateRtu(Port);
                         master.Transport.ReadTimeout = TIMEOUT; //修改超时时间
-                        master.WriteSingleCoil((Byte)addr, (ushort)(num - 1), CLOSE);
+                        master.WriteSingleRegister((Byte)addr, (ushort)(num - 1), 0);
                         if (!mNumStatus.ContainsKey(addr))
                         {
-                            mNumStatus.Add(addr, new Dictionary<int, bool>());
+                            mNumStatus[addr] = new Dictionary<int, bool>();
                         }
-                        mNumStatus[addr][num] = CLOSE;
-
+                        mNumStatus[addr][num] = false;
                         succ = true;
                     }
                     catch (Exception )
@@ -114,14 +103,12 @@ namespace PriteZo
                         TimeoutError++;
                     }
                 }
-                else if (ImitateMode)
-                {
+                else if (ImitateMode) {
                     if (!mNumStatus.ContainsKey(addr))
                     {
-                        mNumStatus.Add(addr, new Dictionary<int, bool>());
+                        mNumStatus[addr] = new Dictionary<int, bool>();
                     }
-                    mNumStatus[addr][num] = CLOSE;
-
+                    mNumStatus[addr][num] = false;
                     succ = true;
                 }
 
@@ -141,12 +128,11 @@ namespace PriteZo
                     {
                         Modbus.Device.ModbusSerialMaster master = Modbus.Device.ModbusSerialMaster.CreateRtu(Port);
                         master.Transport.ReadTimeout = TIMEOUT; //修改超时时间
-                        // A fresh bool[NUM] is all false, which clears coils 0..35.
-                        master.WriteMultipleCoils((Byte)addr, 0, new bool[NUM]);
+                        // Register 52 is an all-outputs switch: 0 turns all off, 1 (line 964)
+                        // turns all on.
+                        master.WriteSingleRegister((Byte)addr, 52, 0);
                         if (mNumStatus.ContainsKey(addr))
                         {
-                            // Clearing the cache equals all-off, since missing channels read
-                            // false.
                             mNumStatus[addr].Clear();
                         }
                         succ = true;
@@ -156,8 +142,7 @@ namespace PriteZo
                         TimeoutError++;
                     }
                 }
-                else if (ImitateMode)
-                {
+                else if (ImitateMode) {
                     if (mNumStatus.ContainsKey(addr))
                     {
                         mNumStatus[addr].Clear();
@@ -181,19 +166,15 @@ namespace PriteZo
                     {
                         Modbus.Device.ModbusSerialMaster master = Modbus.Device.ModbusSerialMaster.CreateRtu(Port);
                         master.Transport.ReadTimeout = TIMEOUT; //修改超时时间
-                        // Exactly NUM (36) values, one per coil starting at 0.
-                        master.WriteMultipleCoils((Byte)addr, 0, new bool[] {  OPEN, OPEN, OPEN, OPEN, OPEN, OPEN, OPEN, OPEN,
-                                                                OPEN, OPEN, OPEN, OPEN, OPEN, OPEN, OPEN, OPEN,
-                                                                OPEN, OPEN, OPEN, OPEN, OPEN, OPEN, OPEN, OPEN,
-                                                                OPEN, OPEN, OPEN, OPEN, OPEN, OPEN, OPEN, OPEN,
-                                                                OPEN, OPEN, OPEN, OPEN });
+                        master.WriteSingleRegister((Byte)addr, 52, 1);
                         if (!mNumStatus.ContainsKey(addr))
                         {
-                            mNumStatus.Add(addr, new Dictionary<int, bool>());
+                            mNumStatus[addr] = new Dictionary<int, bool>();
                         }
+                        // The cache marks all 48 channels on, to match the single switch write.
                         for (int i = 0; i < NUM; i++)
                         {
-                            mNumStatus[addr][i+1] = OPEN;
+                            mNumStatus[addr][i+1] = true;
                         }
 
                         succ = true;
@@ -203,15 +184,14 @@ namespace PriteZo
                         TimeoutError++;
                     }
                 }
-                else if (ImitateMode)
-                {
+                else if (ImitateMode) {
                     if (!mNumStatus.ContainsKey(addr))
                     {
-                        mNumStatus.Add(addr, new Dictionary<int, bool>());
+                        mNumStatus[addr] = new Dictionary<int, bool>();
                     }
                     for (int i = 0; i < NUM; i++)
                     {
-                        mNumStatus[addr][i + 1] = OPEN;
+                        mNumStatus[addr][i + 1] = true;
                     }
 
                     succ = true;
@@ -233,19 +213,21 @@ namespace PriteZo
                     {
                         Modbus.Device.ModbusSerialMaster master = Modbus.Device.ModbusSerialMaster.CreateRtu(Port);
                         master.Transport.ReadTimeout = TIMEOUT; //修改超时时间
-                        // This branch has no imitation path, so without a port it always returns
-                        // false and marks a fault.
-                        bool[] arr = master.ReadInputs((Byte)addr, 0, NUM);
+                        // Three registers from 50, each packing 16 inputs as bits, LSB first.
+                        ushort[] data = master.ReadInputRegisters((Byte)addr, 50, 3);
                         if (!mInputStatus.ContainsKey(addr))
                         {
                             mInputStatus[addr] = new Dictionary<int, bool>();
                         }
-                        // The loop goes by the reply length rather than NUM.
-                        for (int i = 0; i < arr.Length; i++)
+                        // Bit i of each word maps to channels i+1, i+17 and i+33. For example,
+                        // data[1]=0x0004 sets channel 19.
+                        for (int i = 0; i < 16; i++)
                         {
-                            mInputStatus[addr][i + 1] = arr[i];
+                            ushort mask = (ushort)(1 << i);
+                            mInputStatus[addr][i+1] = (data[0] & (mask)) != 0;
+                            mInputStatus[addr][i+17] = (data[1] & (mask)) != 0;
+                            mInputStatus[addr][i+33] = (data[2] & (mask)) != 0;
                         }
-
                         succ = true;
                     }
                     catch (Exception )
@@ -259,6 +241,57 @@ namespace PriteZo
             }
         }
 
+        /// <summary>
+        /// Closes only cached addresses. It stops sending after the first failure.
+        /// </summary>
+        public bool CloseAll()
+        {
+            bool succ = true;
+            foreach(var entry in mNumStatus)   //批量关闭
+            {
+                succ = succ && CloseAllNum(entry.Key);
+            }
+            return succ;
+        }
+
+        public bool SetAddr(int addr, int newAddr)
+        {
+            lock (this)
+            {
+                bool succ = false;
+                if (IsConnect)
+                {
+                    try
+                    {
+                        Modbus.Device.ModbusSerialMaster master = Modbus.Device.ModbusSerialMaster.CreateRtu(Port);
+                        master.Transport.ReadTimeout = TIMEOUT; //修改超时时间
+                        // The new address, truncated to a byte, goes to register 50, the same
+                        // start address QueryInput reads from.
+                        master.WriteSingleRegister((Byte)addr, 50, (ushort)(byte)newAddr);
+                        succ = true;
+                    }
+                    catch (Exception )
+                    {
+                        TimeoutError++;
+                    }
+                }
+
+                mFault[addr] = !succ;
+                return succ;
+            }
+        }
+
+        public override bool IsFault(int addr)
+        {
+            return mFault.ContainsKey(addr) && mFault[addr];
+        }
+
+        
+
+        /// <summary>
+        /// Reads coils even though outputs are written as registers. The cache takes one entry per
+        /// returned bit.
+        /// </summary>
         public override bool QueryNum(int addr)
         {
             lock (this)
@@ -292,56 +325,5 @@ namespace PriteZo
                 return succ;
             }
         }
-
-        /// <summary>
-        /// Takes no lock of its own; each CloseAllNum locks. Only addresses already cached are
-        /// closed.
-        /// </summary>
-        public bool CloseAll()
-        {
-            bool succ = true;
-            foreach (var entry in mNumStatus)   //批量关闭
-            {
-                // Short-circuit: after the first failure, the remaining addresses are not sent.
-                succ = succ && CloseAllNum(entry.Key);
-            }
-            return succ;
-        }
-
-        public bool SetAddr(int addr, int newAddr)
-        {
-            lock (this)
-            {
-                bool succ = false;
-                if (IsConnect)
-                {
-                    try
-                    {
-                        Modbus.Device.ModbusSerialMaster master = Modbus.Device.ModbusSerialMaster.CreateRtu(Port);
-                        master.Transport.ReadTimeout = TIMEOUT; //修改超时时间
-                        // The new address is truncated to a byte and written to register 57.
-                        master.WriteSingleRegister((Byte)addr, 57, (ushort)(byte)newAddr);
-                        succ = true;
-                    }
-                    catch (Exception )
-                    {
-                        TimeoutError++;
-                    }
-                }
-
-                mFault[addr] = !succ;
-                return succ;
-            }
-        }
-
-        /// <summary>
-        /// False for addresses never commanded.
-        /// </summary>
-        public override bool IsFault(int addr)
-        {
-            return mFault.ContainsKey(addr) && mFault[addr];
-        }
-
-        
     }
 }
