@@ -66,6 +66,11 @@ namespace FtData.Models
         /// </summary>
         [SugarColumn(IsIgnore = true)]
         public List<int> FermentList { get; set; }
+        /// <summary>
+        /// 是否选中状态
+        /// </summary>
+        [SugarColumn(IsIgnore = true)]
+        public bool IsSelected { get; set; }
 
         /// <summary>
         /// Call after loading; null or empty columns leave the lists as they are, which is empty on

@@ -60,7 +60,10 @@ namespace Trough.Dialogs
                     mData.Operation = vOperation.SelectedIndex;
                     // e.g. 07:30 is stored as 450.
                     mData.StartTime = hour * 60 + minite;
-                    mData.Run = int.Parse(vRun.Content.ToString());
+                    int run = int.Parse(vRun.Content.ToString());
+                    // The end wraps past midnight, as in TimingSave.
+                    if (mData.StartTime + run > 1440) mData.EndTime = mData.StartTime + run - 1440;
+                    else mData.EndTime = mData.StartTime + run;
 
                     // Target zones are read from IsSelected on the zone models, which dataToView
                     // sets and the zone list edits.
@@ -70,7 +73,7 @@ namespace Trough.Dialogs
                             partitionList.Add(item.Id);
                         }
                     }
-                    mData.PartitionList = partitionList;
+                    mData.PartitionId = partitionList.FirstOrDefault();
                     // An Id above 0 marks a stored schedule. A new one keeps the Id returned by
                     // ToAdd, so the reload below selects it again.
                     if (mData.Id > 0) {
@@ -181,12 +184,13 @@ namespace Trough.Dialogs
             vHour.Content = hour;
             vMinite.Content = minite;
             vOperation.SelectedIndex = mData.Operation;
-            vRun.Content = mData.Run;
+            if (mData.EndTime < mData.StartTime) vRun.Content = mData.EndTime + 1440 - mData.StartTime;
+            else vRun.Content = mData.EndTime - mData.StartTime;
 
             // IsSelected is set on every zone, so marks from the previously shown schedule do not
             // carry over.
             foreach (var item in mPartitionList) {
-                if (mData.PartitionList.Contains(item.Id)) {
+                if (mData.PartitionId == item.Id) {
                     item.IsSelected = true;
                 } else {
                     item.IsSelected = false;

@@ -228,15 +228,15 @@ namespace Trough.Pages {
                     if (vPartitionList.SelectedIndex > -1) {
                         var item = mPartitionList[vPartitionList.SelectedIndex];
 
-                        // IsOpen is read as it already stands and is not changed here; when it is
+                        // CtrlWater is read as it already stands and is not changed here; when it is
                         // false, feed and water are shut before the zone is saved.
-                        if (!data.IsOpen) {
+                        if (!data.CtrlWater) {
                             //关闭则关闭控料控水
                             TroughManager.CloseFeed(item.No, data.No);
                             TroughManager.CloseWater(item.No, data.No);
                         }
                         PartitionData.ToEdit(item);
-                        LogData.Add(string.Format("{0}分区{1}料槽{2}自动", data.IsOpen ? "打开" : "关闭", item.No, data.No));
+                        LogData.Add(string.Format("{0}分区{1}料槽{2}自动", data.CtrlWater ? "打开" : "关闭", item.No, data.No));
                     }
                 } catch (Exception ex) {
                     MessageBox.Show(ex.Message);
@@ -377,7 +377,7 @@ namespace Trough.Pages {
             public void ToPartitionNo(List<PartitionModel> mPartitionList) {
                 this.PartitionNo.Clear();
                 foreach (var item in mPartitionList) {
-                    if (this.Data.PartitionList.Contains(item.Id)) {
+                    if (this.Data.PartitionId == item.Id) {
                         this.PartitionNo.Add(item.No);
                     }
                 }
@@ -470,7 +470,7 @@ namespace Trough.Pages {
                     foreach (var trough in mTroughList) {
                         trough.IsFeed = TroughManager.IsFeed(item.No, trough.Data.No);
                         trough.IsWater = TroughManager.IsWater(item.No, trough.Data.No);
-                        trough.IsLevel = TroughManager.IsLevel(item.No, trough.Data.No);
+                        trough.IsLevel = TroughManager.IsWaterLevel(item.No, trough.Data.No);
                         trough.FaultStatus = TroughManager.IsFault(item.No, trough.Data.No) ? Visibility.Visible : Visibility.Collapsed;
                     }
                 }
