@@ -23,6 +23,11 @@ namespace Trough.Dialogs
         {
             InitializeComponent();
             vNo.SetConfig(1, 999, 0);
+            // The index is the stored Kind.
+            for (int i = 0; i < 3; i++)
+            {
+                vKind.Items.Add(ViewHelper.GetComKind(i));
+            }
 
             vTop.MouseLeftButtonDown += new MouseButtonEventHandler((object w, MouseButtonEventArgs t) =>
             {

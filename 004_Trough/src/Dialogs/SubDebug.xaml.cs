@@ -86,11 +86,9 @@ namespace Trough.Dialogs
                     }
                     int addr = int.Parse(vAddr.Content.ToString());
                     var vfd = DeviceManager.GetVfd(mData.Id);
-                    // GetError is read twice. A false first result is reported as a communication
-                    // failure, and the second read decides fault or no fault.
                     if (vfd.GetError(addr))
                     {
-                        if (vfd.GetError(addr))
+                        if (vfd.IsError(addr))
                         {
                             vData.Text = "变频器出错，查看变频器！";
                         }

@@ -1160,6 +1160,10 @@ namespace Trough.Pages
         // 获取自定义开关状态
         void getCustomSwitchStatus()
         {
+            foreach (var item in mCustomSwitchShowList)
+            {
+                item.IsOn = FtCore.DeviceManager.GetIo(item.Data.ComId).GetNumStatus(item.Data.Addr, item.Data.Num);
+            }
         }
 
         // 查询水源是否打开
