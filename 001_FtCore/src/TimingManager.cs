@@ -126,6 +126,8 @@ namespace FtCore
 
         private static void start(TimingTaskInfo info)
         {
+            // The zone is read again, so trough settings saved since the last load take effect.
+            mPartitions = PartitionData.GetList();
             PartitionModel partition = mPartitions.FirstOrDefault(p => p.Id == info.Data.PartitionId);
             if (partition == null)
                 return;
