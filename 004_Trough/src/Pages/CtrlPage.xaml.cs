@@ -812,15 +812,6 @@ namespace Trough.Pages
                         TtUI.Toast.Show("未注册");
                         return;
                     }
-                    // A cart needs at least one open trough outlet in a partition that lists it.
-                    // This check comes before the start/stop branch, so it applies to stopping as
-                    // well as starting.
-                    if (!isWaterOpenOfFerment(data.Id))
-                    {
-                        TtUI.Toast.Show("未打开料槽下水口");
-                        return;
-                    }
-
                     //判断是否启动
                     if (FtCore.FermentManager.IsWork(data.Id))
                     {
@@ -829,6 +820,13 @@ namespace Trough.Pages
                     }
                     else
                     {
+                        // A cart starts only with at least one open trough outlet in a partition
+                        // that lists it; stopping is always allowed.
+                        if (!isWaterOpenOfFerment(data.Id))
+                        {
+                            TtUI.Toast.Show("未打开料槽下水口");
+                            return;
+                        }
                         FtCore.FermentManager.StartFerment(data.Id);
                         FtData.LogData.Add(string.Format("启动{0}", data.CustomName));
                     }
@@ -870,19 +868,10 @@ namespace Trough.Pages
             {
                 try
                 {
-                    // A signal dialog opens when the cart has a signal source with a flow or
-                    // pressure address, and again for a stirring sub-device with a drive address.
-                    if(data.SignalId > 0)
-                    {
-                        if(data.FlowAddr > 0 || data.PressureAddr > 0)
-                        {
-                            Dialogs.FermentSignal dlg = new Dialogs.FermentSignal();
-                            dlg.SetData(data);
-                            dlg.ShowDialog();
-                        }
-                    }
-                    // 搅拌电机
-                    if(data.SubId > 0 && data.VfdAddr > 0)
+                    // One signal dialog shows the cart's flow, pressure and stirring drive, so it
+                    // opens once when the cart has a sensor or a drive.
+                    if((data.SignalId > 0 && (data.FlowAddr > 0 || data.PressureAddr > 0))
+                        || (data.SubId > 0 && data.VfdAddr > 0))
                     {
                         Dialogs.FermentSignal dlg = new Dialogs.FermentSignal();
                         dlg.SetData(data);

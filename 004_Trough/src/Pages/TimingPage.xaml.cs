@@ -9,6 +9,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Trough.Custom;
+using TtUI;
 
 namespace Trough.Pages
 {
@@ -23,6 +24,20 @@ namespace Trough.Pages
             this.DataContext = this;
             vFeedList.Items.Clear();
             vWaterList.Items.Clear();
+            TimingEndCommand = new RelayCommand<TimingShowInfo>((data) =>
+            {
+                try
+                {
+                    if (Choose.Show("停止当前定时？") == MessageBoxResult.OK)
+                    {
+                        TimingManager.ToEnd(TimingManager.GetWorkInfo(data.Data.Id));
+                        LogData.Add(string.Format("结束{0:D2}:{1:D2}定时", data.Data.StartTime / 60, data.Data.StartTime % 60));
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            });
             this.Loaded += (w, t) =>
             {
                 mPartitionList = PartitionData.GetList();
