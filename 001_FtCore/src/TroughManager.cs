@@ -190,15 +190,16 @@ namespace FtCore
 
         private static void driveWater(OutInput io, TroughTaskInfo info)
         {
-            if (info.WaterApplied == info.IsWater)
+            bool water = info.IsWater;
+            if (info.WaterApplied == water)
                 return;
             bool succ;
-            if (info.IsWater)
+            if (water)
                 succ = io.CloseNum(info.Data.Addr, info.Data.WaterClose) && io.OpenNum(info.Data.Addr, info.Data.WaterOpen);
             else
                 succ = io.CloseNum(info.Data.Addr, info.Data.WaterOpen) && io.OpenNum(info.Data.Addr, info.Data.WaterClose);
             if (succ)
-                info.WaterApplied = info.IsWater;
+                info.WaterApplied = water;
         }
 
         private static TroughTaskInfo find(int partitionNo, int troughNo)
