@@ -223,7 +223,7 @@ namespace Trough.Tests
         {
             CoreFixture.WaitUntil(() => !FermentManager.IsFault(mCore.WaterTankId));
             int now = Minute();
-            var data = Schedule(TimingData.OPERATION_WATER, mCore.WaterZoneId, now + 2, now + 1);
+            var data = Schedule(TimingData.OPERATION_WATER, mCore.WaterZoneId, now + 3, now + 2);
 
             CoreFixture.WaitUntil(() => TimingManager.GetWorkInfo(data.Id).IsWork);
             Assert.True(TroughManager.IsWater(4, 1));
