@@ -94,6 +94,73 @@ namespace Trough.Tests
         }
 
         [Fact]
+        public void TanksWithAMissingPortHoldUpNoOtherTankSensorOrPort()
+        {
+            NetManager.IsKey = true;
+            int noDrive = FermentData.ToAdd(new FermentModel { No = 0, ComId = mCore.IoId, Addr = CoreFixture.TANK_ADDR, OutNum = 7, PumpNum = 8, SubId = 999, VfdAddr = 1, VfdSpeed = 25 });
+            int noSignal = FermentData.ToAdd(new FermentModel { No = 0, ComId = mCore.IoId, Addr = CoreFixture.TANK_ADDR, OutNum = 9, PumpNum = 10, SignalId = 999, PressureAddr = 1 });
+            FermentManager.Update();
+            SignalManager.Update();
+            var status = DeviceManager.GetSignal(mCore.SignalId).StatusDict;
+            mCore.Signal[CoreFixture.PRESSURE_ADDR].InputRegisters[3] = 1;
+            mCore.Signal[CoreFixture.PRESSURE_ADDR].InputRegisters[4] = 3;
+            CoreFixture.WaitUntil(() => status.ContainsKey(CoreFixture.PRESSURE_ADDR) && status[CoreFixture.PRESSURE_ADDR].Data[1] == 0.3);
+
+            CoreFixture.WaitUntil(() =>
+            {
+                FermentManager.StartFerment(noDrive);
+                return FermentManager.IsWork(noDrive);
+            });
+            CoreFixture.WaitUntil(() => mCore.Output(CoreFixture.TANK_ADDR, 8));
+            FermentManager.StartFerment(mCore.WaterTankId);
+            CoreFixture.WaitUntil(() => mCore.Output(CoreFixture.WATER_TANK_ADDR, 6));
+            CoreFixture.WaitUntil(() => !FermentManager.IsLocked(mCore.IoId));
+
+            FermentManager.StopFerment(mCore.WaterTankId);
+            FermentData.ToDelete(noDrive);
+            FermentData.ToDelete(noSignal);
+            FermentManager.Update();
+            SignalManager.Update();
+            CoreFixture.WaitUntil(() => !mCore.Output(CoreFixture.WATER_TANK_ADDR, 6));
+        }
+
+        [Fact]
+        public void StoppingATankClosesItsPumpThoughATankOnAnotherModuleUsesTheSameNumber()
+        {
+            NetManager.IsKey = true;
+            int other = FermentData.ToAdd(new FermentModel { No = 4, ComId = mCore.IoId, Addr = CoreFixture.WATER_TANK_ADDR, PumpNum = 2 });
+            FermentManager.Update();
+            CoreFixture.WaitUntil(() =>
+            {
+                FermentManager.StartFerment(other);
+                return FermentManager.IsWork(other);
+            });
+            FermentManager.StartFerment(mCore.TankId);
+            CoreFixture.WaitUntil(() => mCore.Output(CoreFixture.TANK_ADDR, 2) && mCore.Output(CoreFixture.WATER_TANK_ADDR, 2));
+
+            FermentManager.StopFerment(mCore.TankId);
+            CoreFixture.WaitUntil(() => !mCore.Output(CoreFixture.TANK_ADDR, 2));
+            Assert.True(mCore.Output(CoreFixture.WATER_TANK_ADDR, 2));
+            CoreFixture.WaitUntil(() => !mCore.Output(CoreFixture.TANK_ADDR, 1));
+            FermentData.ToDelete(other);
+            FermentManager.Update();
+            CoreFixture.WaitUntil(() => !mCore.Output(CoreFixture.WATER_TANK_ADDR, 2));
+        }
+
+        [Fact]
+        public void CoreRunsAgainAfterAStop()
+        {
+            CoreManager.Stop();
+            CoreManager.Start();
+            Thread.Sleep(1500);
+
+            Assert.True(DeviceManager.IsRun());
+            Assert.True(FermentManager.IsRun());
+            CoreFixture.WaitUntil(() => !NodeManager.IsFault(mCore.IoId, CoreFixture.NODE_SHAKE));
+            Assert.True(DeviceManager.GetIo(mCore.IoId).IsConnect);
+        }
+
+        [Fact]
         public void SignalManagerFillsStatusDict()
         {
             mCore.Signal[CoreFixture.PRESSURE_ADDR].InputRegisters[3] = 1;

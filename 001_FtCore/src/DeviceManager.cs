@@ -18,6 +18,7 @@ namespace FtCore
         private static bool mIsRun;
         private static bool mToStop;
         private static bool mUpdateCom = true;
+        private static readonly object mLock = new object();
 
         public class AddrTaskInfo
         {
@@ -36,29 +37,32 @@ namespace FtCore
                 {
                     // On a rebuild, the old drivers are disconnected before the maps are cleared
                     // so no port stays open without an owner.
-                    if (mUpdateCom)
+                    lock (mLock)
                     {
-                        clearDevice();
-                        mComs.Clear();
-                        mDevices.Clear();
-                        foreach (ComModel com in FtData.ComData.GetList(-1))
+                        if (mUpdateCom)
                         {
-                            mComs.Add(com.Id, com);
-                            // Kind 0 is an I/O module, 1 a signal collector and 2 a VFD. Any other
-                            // kind adds no driver, and the indexer on the next line then throws,
-                            // which abandons the rest of this rebuild.
-                            if (com.Kind == 0)
-                                mDevices.Add(com.Id, new Zs());
-                            else if (com.Kind == 1)
-                                mDevices.Add(com.Id, new SignalCollecter());
-                            else if (com.Kind == 2)
-                                mDevices.Add(com.Id, new V20());
-                            mDevices[com.Id].SetPortName(com.Com);
-                            mDevices[com.Id].Connect();
+                            clearDevice();
+                            mComs.Clear();
+                            mDevices.Clear();
+                            foreach (ComModel com in FtData.ComData.GetList(-1))
+                            {
+                                mComs.Add(com.Id, com);
+                                // Kind 0 is an I/O module, 1 a signal collector and 2 a VFD. Any other
+                                // kind adds no driver, and the indexer on the next line then throws,
+                                // which abandons the rest of this rebuild.
+                                if (com.Kind == 0)
+                                    mDevices.Add(com.Id, new Zs());
+                                else if (com.Kind == 1)
+                                    mDevices.Add(com.Id, new SignalCollecter());
+                                else if (com.Kind == 2)
+                                    mDevices.Add(com.Id, new V20());
+                                mDevices[com.Id].SetPortName(com.Com);
+                                mDevices[com.Id].Connect();
+                            }
+                            // Only reached when every port was built. After an exception the flag
+                            // stays set and the whole rebuild is retried on the next pass.
+                            mUpdateCom = false;
                         }
-                        // Only reached when every port was built. After an exception the flag
-                        // stays set and the whole rebuild is retried on the next pass.
-                        mUpdateCom = false;
                     }
                     // Connect is called on every pass, so a dropped port is reopened within about
                     // one second.
@@ -93,23 +97,33 @@ namespace FtCore
         /// </summary>
         public static OutInput GetIo(int id)
         {
-            return mDevices[id] as OutInput;
+            lock (mLock)
+            {
+                return mDevices[id] as OutInput;
+            }
         }
 
         public static SignalCollecter GetSignal(int id)
         {
-            return mDevices[id] as SignalCollecter;
+            lock (mLock)
+            {
+                return mDevices[id] as SignalCollecter;
+            }
         }
 
         public static V20 GetVfd(int id)
         {
-            return mDevices[id] as V20;
+            lock (mLock)
+            {
+                return mDevices[id] as V20;
+            }
         }
 
         public static void Start()
         {
             if (mIsRun) return;
             mIsRun = true;
+            mToStop = false;
             mThread = new Thread(new ThreadStart(task));
             mThread.Start();
         }

@@ -73,23 +73,33 @@ namespace FtCore
                         foreach (KeyValuePair<int, FermentTaskInfo> ferment1 in mFerment)
                         {
                             FermentModel data = ferment1.Value.Data;
-                            OutInput outInput = DeviceManager.GetIo(data.ComId);
-                            if (data.SubId > 0 && data.VfdAddr > 0)
-                                DeviceManager.GetVfd(data.SubId).InertiaBrake(data.VfdAddr);
-                            outInput.CloseNum(data.Addr, data.PumpNum);
-                            if (data.OutNum > 0)
-                                outInput.CloseNum(data.Addr, data.OutNum);
+                            ++mLocks[data.ComId];
+                            try
+                            {
+                                OutInput outInput = DeviceManager.GetIo(data.ComId);
+                                if (data.SubId > 0 && data.VfdAddr > 0)
+                                    DeviceManager.GetVfd(data.SubId).InertiaBrake(data.VfdAddr);
+                                outInput.CloseNum(data.Addr, data.PumpNum);
+                                if (data.OutNum > 0)
+                                    outInput.CloseNum(data.Addr, data.OutNum);
+                            }
+                            catch (Exception) { }
+                            finally
+                            {
+                                --mLocks[data.ComId];
+                            }
                         }
-                        mFerment.Clear();
+                        Dictionary<int, FermentTaskInfo> ferments = new Dictionary<int, FermentTaskInfo>();
                         foreach (FermentModel allData in FermentData.GetList())
                         {
                             if (!mLocks.ContainsKey(allData.ComId))
                                 mLocks[allData.ComId] = 0;
-                            mFerment.Add(allData.Id, new FermentTaskInfo()
+                            ferments.Add(allData.Id, new FermentTaskInfo()
                             {
                                 Data = allData
                             });
                         }
+                        mFerment = ferments;
                         mUpdate = false;
                     }
                     // Without a valid licence key no tank is sequenced or monitored. Only reloads
@@ -102,176 +112,204 @@ namespace FtCore
                     {
                         foreach (KeyValuePair<int, FermentTaskInfo> ferment2 in mFerment)
                         {
-                            if (!mIsRun)
-                                break;
-                            FermentTaskInfo ftask = ferment2.Value;
-                            // When the node is faulted, only the drive is coasted to a stop, and
-                            // only if it reports a speed. The outputs cannot be commanded through
-                            // a faulted node.
-                            if (NodeManager.IsFault(ftask.Data.ComId, ftask.Data.Addr))
+                            try
                             {
-                                if (ftask.Data.SubId > 0 && ftask.Data.VfdAddr > 0 && DeviceManager.GetVfd(ftask.Data.SubId).GetSpeed(ftask.Data.VfdAddr) > 0)
-                                    DeviceManager.GetVfd(ftask.Data.SubId).InertiaBrake(ftask.Data.VfdAddr);
-                            }
-                            else
-                            {
-                                OutInput outInput = DeviceManager.GetIo(ftask.Data.ComId);
-                                // Supervision runs only while the pump output actually reads on. A
-                                // missing reading or a State other than 0 counts as abnormal, just
-                                // like an out-of-range value.
-                                if (!ftask.PressureFault && !ftask.FlowFault)
+                                if (!mIsRun)
+                                    break;
+                                FermentTaskInfo ftask = ferment2.Value;
+                                // When the node is faulted, only the drive is coasted to a stop, and
+                                // only if it reports a speed. The outputs cannot be commanded through
+                                // a faulted node.
+                                if (NodeManager.IsFault(ftask.Data.ComId, ftask.Data.Addr))
                                 {
-                                    if (ftask.Data.SignalId > 0 && (ftask.Data.PressureAddr > 0 || ftask.Data.FlowAddr > 0))
+                                    if (ftask.Data.SubId > 0 && ftask.Data.VfdAddr > 0 && DeviceManager.GetVfd(ftask.Data.SubId).GetSpeed(ftask.Data.VfdAddr) > 0)
+                                        DeviceManager.GetVfd(ftask.Data.SubId).InertiaBrake(ftask.Data.VfdAddr);
+                                }
+                                else
+                                {
+                                    OutInput outInput = DeviceManager.GetIo(ftask.Data.ComId);
+                                    // Supervision runs only while the pump output actually reads on. A
+                                    // missing reading or a State other than 0 counts as abnormal, just
+                                    // like an out-of-range value.
+                                    if (!ftask.PressureFault && !ftask.FlowFault)
                                     {
-                                        SignalCollecter signal = DeviceManager.GetSignal(ftask.Data.SignalId);
-                                        if (ftask.IsWork && outInput.GetNumStatus(ftask.Data.Addr, ftask.Data.PumpNum))
+                                        if (ftask.Data.SignalId > 0 && (ftask.Data.PressureAddr > 0 || ftask.Data.FlowAddr > 0))
                                         {
-                                            if (ftask.Data.PressureAddr > 0)
+                                            SignalCollecter signal = DeviceManager.GetSignal(ftask.Data.SignalId);
+                                            if (ftask.IsWork && outInput.GetNumStatus(ftask.Data.Addr, ftask.Data.PumpNum))
                                             {
-                                                bool flag = false;
-                                                if (signal.StatusDict.ContainsKey(ftask.Data.PressureAddr) && signal.StatusDict[ftask.Data.PressureAddr].State == 0)
+                                                if (ftask.Data.PressureAddr > 0)
                                                 {
-                                                    if (signal.StatusDict[ftask.Data.PressureAddr].Data[0] > ftask.Data.PressureValue)
-                                                        flag = true;
-                                                }
-                                                else
-                                                    flag = true;
-                                                if (flag)
-                                                {
-                                                    if (ftask.PressureOver)
+                                                    bool flag = false;
+                                                    if (signal.StatusDict.ContainsKey(ftask.Data.PressureAddr) && signal.StatusDict[ftask.Data.PressureAddr].State == 0)
                                                     {
-                                                        // Trips only after the condition has held
-                                                        // continuously past AbnormalTime. For example, with
-                                                        // AbnormalTime 30 a high reading at 10:00:00 faults
-                                                        // at the first check after 10:00:30. One normal
-                                                        // reading restarts the timer.
-                                                        if (ftask.PressureTime.AddSeconds(ftask.Data.AbnormalTime) < DateTime.Now)
-                                                            ftask.PressureFault = true;
+                                                        if (signal.StatusDict[ftask.Data.PressureAddr].Data[0] > ftask.Data.PressureValue)
+                                                            flag = true;
                                                     }
                                                     else
-                                                    {
-                                                        ftask.PressureOver = true;
-                                                        ftask.PressureTime = DateTime.Now;
-                                                    }
-                                                }
-                                                else
-                                                    ftask.PressureOver = false;
-                                            }
-                                            if (ftask.Data.FlowAddr > 0)
-                                            {
-                                                bool flag = false;
-                                                if (signal.StatusDict.ContainsKey(ftask.Data.FlowAddr) && signal.StatusDict[ftask.Data.FlowAddr].State == 0)
-                                                {
-                                                    // Flow is abnormal when it is below the limit, while
-                                                    // pressure is abnormal when it is above its limit.
-                                                    if (signal.StatusDict[ftask.Data.FlowAddr].Data[0] < ftask.Data.FlowValue)
                                                         flag = true;
-                                                }
-                                                else
-                                                    flag = true;
-                                                if (flag)
-                                                {
-                                                    if (ftask.FlowOver)
+                                                    if (flag)
                                                     {
-                                                        if (ftask.FlowTime.AddSeconds(ftask.Data.AbnormalTime) < DateTime.Now)
-                                                            ftask.FlowFault = true;
+                                                        if (ftask.PressureOver)
+                                                        {
+                                                            // Trips only after the condition has held
+                                                            // continuously past AbnormalTime. For example, with
+                                                            // AbnormalTime 30 a high reading at 10:00:00 faults
+                                                            // at the first check after 10:00:30. One normal
+                                                            // reading restarts the timer.
+                                                            if (ftask.PressureTime.AddSeconds(ftask.Data.AbnormalTime) < DateTime.Now)
+                                                                ftask.PressureFault = true;
+                                                        }
+                                                        else
+                                                        {
+                                                            ftask.PressureOver = true;
+                                                            ftask.PressureTime = DateTime.Now;
+                                                        }
                                                     }
                                                     else
-                                                    {
-                                                        ftask.FlowOver = true;
-                                                        ftask.FlowTime = DateTime.Now;
-                                                    }
+                                                        ftask.PressureOver = false;
                                                 }
-                                                else
-                                                    ftask.FlowOver = false;
+                                                if (ftask.Data.FlowAddr > 0)
+                                                {
+                                                    bool flag = false;
+                                                    if (signal.StatusDict.ContainsKey(ftask.Data.FlowAddr) && signal.StatusDict[ftask.Data.FlowAddr].State == 0)
+                                                    {
+                                                        // Flow is abnormal when it is below the limit, while
+                                                        // pressure is abnormal when it is above its limit.
+                                                        if (signal.StatusDict[ftask.Data.FlowAddr].Data[0] < ftask.Data.FlowValue)
+                                                            flag = true;
+                                                    }
+                                                    else
+                                                        flag = true;
+                                                    if (flag)
+                                                    {
+                                                        if (ftask.FlowOver)
+                                                        {
+                                                            if (ftask.FlowTime.AddSeconds(ftask.Data.AbnormalTime) < DateTime.Now)
+                                                                ftask.FlowFault = true;
+                                                        }
+                                                        else
+                                                        {
+                                                            ftask.FlowOver = true;
+                                                            ftask.FlowTime = DateTime.Now;
+                                                        }
+                                                    }
+                                                    else
+                                                        ftask.FlowOver = false;
+                                                }
+                                            }
+                                            else
+                                            {
+                                                ftask.PressureOver = false;
+                                                ftask.FlowOver = false;
                                             }
                                         }
-                                        else
-                                        {
-                                            ftask.PressureOver = false;
-                                            ftask.FlowOver = false;
-                                        }
                                     }
-                                }
-                                else if (ftask.IsWork)
-                                {
-                                    ftask.IsWork = false;
-                                    ftask.UpdateWork = true;
-                                }
-                                else if (!ftask.ToWork)
-                                    continue;
-                                // A start or stop request restarts the sequence from step 0, even
-                                // in the middle of an earlier transition.
-                                if (ftask.UpdateWork)
-                                {
-                                    ftask.ToWork = true;
-                                    ftask.Step = 0;
-                                    ftask.UpdateWork = false;
-                                }
-                                if (ftask.ToWork)
-                                {
-                                    if (ftask.IsWork)
+                                    else if (ftask.IsWork)
                                     {
-                                        // Start order: open the outlet, wait OutTime seconds, then
-                                        // start the pump and drive, so the pump never runs against
-                                        // a closed outlet. Step 2 is reached even when OutNum is
-                                        // 0, which still waits OutTime.
-                                        if (ftask.Step == 0)
-                                        {
-                                            ++mLocks[ftask.Data.ComId];
-                                            if (ftask.Data.OutNum > 0)
-                                                outInput.OpenNum(ftask.Data.Addr, ftask.Data.OutNum);
-                                            --mLocks[ftask.Data.ComId];
-                                            ftask.NextTime = DateTime.Now.AddSeconds(ftask.Data.OutTime);
-                                            ftask.Step = 2;
-                                        }
-                                        else if (ftask.Step == 2 && ftask.NextTime < DateTime.Now)
-                                        {
-                                            ++mLocks[ftask.Data.ComId];
-                                            outInput.OpenNum(ftask.Data.Addr, ftask.Data.PumpNum);
-                                            if (ftask.Data.SubId > 0 && ftask.Data.VfdAddr > 0 && ftask.Data.VfdSpeed > 0)
-                                                DeviceManager.GetVfd(ftask.Data.SubId).SpeedRun(ftask.Data.VfdAddr, ftask.Data.VfdSpeed);
-                                            --mLocks[ftask.Data.ComId];
-                                            ftask.Step = 3;
-                                        }
+                                        ftask.IsWork = false;
+                                        ftask.UpdateWork = true;
                                     }
-                                    else if (ftask.Step == 0)
+                                    else if (!ftask.ToWork)
+                                        continue;
+                                    // A start or stop request restarts the sequence from step 0, even
+                                    // in the middle of an earlier transition.
+                                    if (ftask.UpdateWork)
                                     {
-                                        // A pump output shared with another running tank on the
-                                        // same port is left on. The sequence then ends without
-                                        // touching the outlet.
-                                        if (canClose(ftask.Data.Id, ftask.Data.PumpNum))
+                                        ftask.ToWork = true;
+                                        ftask.Step = 0;
+                                        ftask.UpdateWork = false;
+                                    }
+                                    if (ftask.ToWork)
+                                    {
+                                        if (ftask.IsWork)
                                         {
-                                            ++mLocks[ftask.Data.ComId];
-                                            if (ftask.Data.SubId > 0 && ftask.Data.VfdAddr > 0)
-                                                DeviceManager.GetVfd(ftask.Data.SubId).InertiaBrake(ftask.Data.VfdAddr);
-                                            outInput.CloseNum(ftask.Data.Addr, ftask.Data.PumpNum);
-                                            --mLocks[ftask.Data.ComId];
-                                            if (ftask.Data.OutNum > 0)
+                                            // Start order: open the outlet, wait OutTime seconds, then
+                                            // start the pump and drive, so the pump never runs against
+                                            // a closed outlet. Step 2 is reached even when OutNum is
+                                            // 0, which still waits OutTime.
+                                            if (ftask.Step == 0)
                                             {
+                                                ++mLocks[ftask.Data.ComId];
+                                                try
+                                                {
+                                                    if (ftask.Data.OutNum > 0)
+                                                        outInput.OpenNum(ftask.Data.Addr, ftask.Data.OutNum);
+                                                }
+                                                finally
+                                                {
+                                                    --mLocks[ftask.Data.ComId];
+                                                }
                                                 ftask.NextTime = DateTime.Now.AddSeconds(ftask.Data.OutTime);
-                                                ftask.Step = 1;
+                                                ftask.Step = 2;
+                                            }
+                                            else if (ftask.Step == 2 && ftask.NextTime < DateTime.Now)
+                                            {
+                                                ++mLocks[ftask.Data.ComId];
+                                                try
+                                                {
+                                                    outInput.OpenNum(ftask.Data.Addr, ftask.Data.PumpNum);
+                                                    if (ftask.Data.SubId > 0 && ftask.Data.VfdAddr > 0 && ftask.Data.VfdSpeed > 0)
+                                                        DeviceManager.GetVfd(ftask.Data.SubId).SpeedRun(ftask.Data.VfdAddr, ftask.Data.VfdSpeed);
+                                                }
+                                                finally
+                                                {
+                                                    --mLocks[ftask.Data.ComId];
+                                                }
+                                                ftask.Step = 3;
+                                            }
+                                        }
+                                        else if (ftask.Step == 0)
+                                        {
+                                            // A pump output shared with another running tank on the
+                                            // same module is left on. The sequence then ends without
+                                            // touching the outlet.
+                                            if (canClose(ftask.Data.Id, ftask.Data.PumpNum))
+                                            {
+                                                ++mLocks[ftask.Data.ComId];
+                                                try
+                                                {
+                                                    if (ftask.Data.SubId > 0 && ftask.Data.VfdAddr > 0)
+                                                        DeviceManager.GetVfd(ftask.Data.SubId).InertiaBrake(ftask.Data.VfdAddr);
+                                                    outInput.CloseNum(ftask.Data.Addr, ftask.Data.PumpNum);
+                                                }
+                                                finally
+                                                {
+                                                    --mLocks[ftask.Data.ComId];
+                                                }
+                                                if (ftask.Data.OutNum > 0)
+                                                {
+                                                    ftask.NextTime = DateTime.Now.AddSeconds(ftask.Data.OutTime);
+                                                    ftask.Step = 1;
+                                                }
+                                                else
+                                                    ftask.Step = 3;
                                             }
                                             else
                                                 ftask.Step = 3;
                                         }
-                                        else
-                                            ftask.Step = 3;
-                                    }
-                                    else if (ftask.Step == 1 && ftask.NextTime < DateTime.Now)
-                                    {
-                                        if (canClose(ftask.Data.Id, ftask.Data.OutNum))
+                                        else if (ftask.Step == 1 && ftask.NextTime < DateTime.Now)
                                         {
-                                            ++mLocks[ftask.Data.ComId];
-                                            outInput.CloseNum(ftask.Data.Addr, ftask.Data.OutNum);
-                                            --mLocks[ftask.Data.ComId];
+                                            if (canClose(ftask.Data.Id, ftask.Data.OutNum))
+                                            {
+                                                ++mLocks[ftask.Data.ComId];
+                                                try
+                                                {
+                                                    outInput.CloseNum(ftask.Data.Addr, ftask.Data.OutNum);
+                                                }
+                                                finally
+                                                {
+                                                    --mLocks[ftask.Data.ComId];
+                                                }
+                                            }
+                                            ftask.Step = 3;
                                         }
-                                        ftask.Step = 3;
+                                        if (ftask.Step == 3)
+                                            ftask.ToWork = false;
                                     }
-                                    if (ftask.Step == 3)
-                                        ftask.ToWork = false;
                                 }
                             }
+                            catch (Exception) { }
                         }
                     }
                 }
@@ -283,8 +321,8 @@ namespace FtCore
         }
 
         /// <summary>
-        /// True when no other running tank on the same port uses this output number as its pump or
-        /// its outlet. Throws if id is not loaded.
+        /// True when no other running tank on the same module uses this output number as its pump
+        /// or its outlet. Throws if id is not loaded.
         /// </summary>
         private static bool canClose(int id, int num)
         {
@@ -292,7 +330,7 @@ namespace FtCore
             FermentTaskInfo fermentTaskInfo = mFerment[id];
             foreach (KeyValuePair<int, FermentTaskInfo> ferment in mFerment)
             {
-                if (ferment.Value.Data.Id != id && ferment.Value.IsWork && ferment.Value.Data.ComId == fermentTaskInfo.Data.ComId && (ferment.Value.Data.OutNum == num || ferment.Value.Data.PumpNum == num))
+                if (ferment.Value.Data.Id != id && ferment.Value.IsWork && ferment.Value.Data.ComId == fermentTaskInfo.Data.ComId && ferment.Value.Data.Addr == fermentTaskInfo.Data.Addr && (ferment.Value.Data.OutNum == num || ferment.Value.Data.PumpNum == num))
                 {
                     flag = false;
                     break;
@@ -306,6 +344,7 @@ namespace FtCore
             if (mIsRun)
                 return;
             mIsRun = true;
+            mToStop = false;
             mThread = new Thread(new ThreadStart(task));
             mThread.Start();
         }

@@ -58,7 +58,10 @@ namespace FtCore
                                     // The first contact switches all outputs off, so a module
                                     // starts from a known state before anything drives it.
                                     if (outInput.CloseAllNum(mNode.Key))
+                                    {
                                         mNode.Value.IsShake = true;
+                                        mNode.Value.FaultCount = 0;
+                                    }
                                     else
                                         ++mNode.Value.FaultCount;
                                 }

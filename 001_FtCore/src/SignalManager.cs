@@ -63,15 +63,18 @@ namespace FtCore
                         }
                         mUpdate = false;
                     }
-                    // One failing collector throws out of the loop, which skips the remaining
-                    // sensors until the next pass.
+                    // A failing collector skips only its own sensor; the rest are still read.
                     foreach (SignalInfo mSignal in mSignals)
                     {
-                        SignalCollecter signal = DeviceManager.GetSignal(mSignal.ComId);
-                        if (mSignal.Kind == 0)
-                            signal.GetPressure(mSignal.Addr);
-                        else if (mSignal.Kind == 1)
-                            signal.GetFlow(mSignal.Addr);
+                        try
+                        {
+                            SignalCollecter signal = DeviceManager.GetSignal(mSignal.ComId);
+                            if (mSignal.Kind == 0)
+                                signal.GetPressure(mSignal.Addr);
+                            else if (mSignal.Kind == 1)
+                                signal.GetFlow(mSignal.Addr);
+                        }
+                        catch (Exception) { }
                     }
                 }
                 catch (Exception) { }
