@@ -81,6 +81,11 @@ namespace Trough.Tests
             Assert.True(xw.GetNumStatus(4, 2));
             Assert.False(xw.GetNumStatus(4, 5));
             Assert.True(xw.GetInputStatus(4, 8));
+
+            Assert.True(xw.OpenNum(3, 1));
+            mLine[4].Silent = true;
+            Assert.False(xw.CloseAll());
+            Assert.False(mLine[3].Coils[0]);
         }
 
         private static void SetFloat(ushort[] registers, int at, float value)
@@ -153,6 +158,9 @@ namespace Trough.Tests
             Assert.True(vfd.GetError(7));
             Assert.True(vfd.IsError(7));
             Assert.False(vfd.IsFault(7));
+            mLine[7].HoldingRegisters[53] = 0;
+            Assert.True(vfd.GetError(7));
+            Assert.False(vfd.IsError(7));
 
             written.Clear();
             Assert.True(vfd.SpeedRun(7, 25));

@@ -159,8 +159,8 @@ namespace PriteZo
                         doubles[0] = ModbusUtility.GetSingle(registers[0], registers[1]);
                         doubles[1] = ModbusUtility.GetSingle(registers[2], registers[3]);
                         doubles[2] = ModbusUtility.GetSingle(registers[4], registers[5]);
-                        doubles[3] = (float)ModbusUtility.GetUInt32(registers[8], registers[9]) + ModbusUtility.GetSingle(registers[10], registers[11]);
-                        doubles[4] = (float)ModbusUtility.GetUInt32(registers[12], registers[13]) + ModbusUtility.GetSingle(registers[14], registers[15]);
+                        doubles[3] = (double)ModbusUtility.GetUInt32(registers[8], registers[9]) + ModbusUtility.GetSingle(registers[10], registers[11]);
+                        doubles[4] = (double)ModbusUtility.GetUInt32(registers[12], registers[13]) + ModbusUtility.GetSingle(registers[14], registers[15]);
                         doubles[5] = registers[16];
                         doubles[6] = registers[17];
                         markState(addr);
@@ -198,8 +198,8 @@ namespace PriteZo
                     doubles[0] = ModbusUtility.GetSingle(registers[0], registers[1]);
                     doubles[1] = ModbusUtility.GetSingle(registers[2], registers[3]);
                     doubles[2] = ModbusUtility.GetSingle(registers[4], registers[5]);
-                    doubles[3] = (float)ModbusUtility.GetUInt32(registers[8], registers[9]) + ModbusUtility.GetSingle(registers[10], registers[11]);
-                    doubles[4] = (float)ModbusUtility.GetUInt32(registers[12], registers[13]) + ModbusUtility.GetSingle(registers[14], registers[15]);
+                    doubles[3] = (double)ModbusUtility.GetUInt32(registers[8], registers[9]) + ModbusUtility.GetSingle(registers[10], registers[11]);
+                    doubles[4] = (double)ModbusUtility.GetUInt32(registers[12], registers[13]) + ModbusUtility.GetSingle(registers[14], registers[15]);
                     doubles[5] = registers[16];
                     doubles[6] = registers[17];
                     markState(addr);

@@ -294,18 +294,20 @@ namespace PriteZo
         }
 
         /// <summary>
-        /// Takes no lock of its own; each CloseAllNum locks. Only addresses already cached are
-        /// closed.
+        /// Only addresses already cached are closed. A failing address does not keep the others
+        /// from being sent.
         /// </summary>
         public bool CloseAll()
         {
-            bool succ = true;
-            foreach (var entry in mNumStatus)   //批量关闭
+            lock (this)
             {
-                // Short-circuit: after the first failure, the remaining addresses are not sent.
-                succ = succ && CloseAllNum(entry.Key);
+                bool succ = true;
+                foreach (var entry in mNumStatus)   //批量关闭
+                {
+                    succ = CloseAllNum(entry.Key) && succ;
+                }
+                return succ;
             }
-            return succ;
         }
 
         public bool SetAddr(int addr, int newAddr)

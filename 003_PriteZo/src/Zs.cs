@@ -242,16 +242,19 @@ namespace PriteZo
         }
 
         /// <summary>
-        /// Closes only cached addresses. It stops sending after the first failure.
+        /// Closes only cached addresses. A failing address does not keep the others from being sent.
         /// </summary>
         public bool CloseAll()
         {
-            bool succ = true;
-            foreach(var entry in mNumStatus)   //批量关闭
+            lock (this)
             {
-                succ = succ && CloseAllNum(entry.Key);
+                bool succ = true;
+                foreach(var entry in mNumStatus)   //批量关闭
+                {
+                    succ = CloseAllNum(entry.Key) && succ;
+                }
+                return succ;
             }
-            return succ;
         }
 
         public bool SetAddr(int addr, int newAddr)
