@@ -32,7 +32,7 @@ namespace Trough.Dialogs
                 this.Close();
             };
 
-            // A failed restart is ignored and the list is not refreshed.
+            // A failed restart shows its error and leaves the list as it was.
             vStartNode.Click += (w, t) =>
                 {
                     try
@@ -42,6 +42,7 @@ namespace Trough.Dialogs
                     }
                     catch (Exception ex)
                     {
+                        TtUI.Toast.Show(ex.Message);
                     }
                 };
         }

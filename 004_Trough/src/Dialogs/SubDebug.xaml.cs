@@ -50,6 +50,7 @@ namespace Trough.Dialogs
                 }
                 catch (Exception e)
                 {
+                    vData.Text = "运行失败";
                 }
             };
 
@@ -75,6 +76,7 @@ namespace Trough.Dialogs
                 }
                 catch (Exception e)
                 {
+                    vData.Text = "停止失败";
                 }
             };
 

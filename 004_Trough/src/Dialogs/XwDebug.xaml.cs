@@ -37,12 +37,16 @@ namespace Trough.Dialogs
                     // markup; int.Parse works because the place count is zero.
                     int addr = int.Parse(vAddr.Content.ToString());
                     int num = int.Parse(vNum.Content.ToString());
-                    // A null mData, a failed parse or a failing device call is swallowed by the
-                    // empty catch, so the technician gets no feedback.
-                    DeviceManager.GetIo(mData.Id).OpenNum(addr, num);
+                    // A null mData, a failed parse or a failing device call shows a failure toast.
+                    if (!DeviceManager.GetIo(mData.Id).OpenNum(addr, num))
+                    {
+                        Toast.Show("操作失败");
+                    }
                 }
                 catch (Exception)
-                { }
+                {
+                    Toast.Show("操作失败");
+                }
             };
             vCloseNum.Click += (w, t) =>
             {
@@ -50,10 +54,15 @@ namespace Trough.Dialogs
                 {
                     int addr = int.Parse(vAddr.Content.ToString());
                     int num = int.Parse(vNum.Content.ToString());
-                    DeviceManager.GetIo(mData.Id).CloseNum(addr, num);
+                    if (!DeviceManager.GetIo(mData.Id).CloseNum(addr, num))
+                    {
+                        Toast.Show("操作失败");
+                    }
                 }
                 catch (Exception)
-                { }
+                {
+                    Toast.Show("操作失败");
+                }
             };
             vClose.Click += (w, t) =>
             {
@@ -70,20 +79,30 @@ namespace Trough.Dialogs
                     // Switching every channel only needs the board address; the channel field is
                     // ignored.
                     int addr = int.Parse(vAddr.Content.ToString());
-                    DeviceManager.GetIo(mData.Id).OpenAllNum(addr);
+                    if (!DeviceManager.GetIo(mData.Id).OpenAllNum(addr))
+                    {
+                        Toast.Show("操作失败");
+                    }
                 }
                 catch (Exception)
-                { }
+                {
+                    Toast.Show("操作失败");
+                }
             };
             vCloseAllNum.Click += (w, t) =>
             {
                 try
                 {
                     int addr = int.Parse(vAddr.Content.ToString());
-                    DeviceManager.GetIo(mData.Id).CloseAllNum(addr);
+                    if (!DeviceManager.GetIo(mData.Id).CloseAllNum(addr))
+                    {
+                        Toast.Show("操作失败");
+                    }
                 }
                 catch (Exception)
-                { }
+                {
+                    Toast.Show("操作失败");
+                }
             };
             vSetAddr.Click += (w, t) =>
             {
@@ -92,10 +111,10 @@ namespace Trough.Dialogs
                     int addr = int.Parse(vAddr.Content.ToString());
                     int newAddr = int.Parse(vNewAddr.Content.ToString());
                     // The "as" cast gives null when the device for this port is not an Xw, and the
-                    // call below then throws into the empty catch, so no toast is shown.
+                    // call below then throws into the catch, which shows the failure toast.
                     PriteZo.Xw xw = DeviceManager.GetIo(mData.Id) as PriteZo.Xw;
-                    // The toast appears only when SetAddr returns; the address field still shows
-                    // the old address afterwards.
+                    // The toast follows SetAddr's result; the address field still shows the old
+                    // address afterwards.
                     if (xw.SetAddr(addr, newAddr))
                     {
                         Toast.Show("设置成功");
@@ -106,7 +125,9 @@ namespace Trough.Dialogs
                     }
                 }
                 catch (Exception)
-                { }
+                {
+                    Toast.Show("设置失败");
+                }
             };
         }
         /// <summary>

@@ -90,8 +90,7 @@ namespace Trough.Items
         }
 
         /// <summary>
-        /// Deletes by the network's profile name, not the SSID text. Any failure is ignored, so no
-        /// toast appears.
+        /// Deletes by the network's profile name, not the SSID text. A failure is shown as a toast.
         /// </summary>
         private void vDisconnect_Click(object sender, RoutedEventArgs e)
         {
@@ -99,9 +98,9 @@ namespace Trough.Items
             {
                 mWlanIface.DeleteProfile(mNetWork.profileName);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                Toast.Show(ex.Message);
             }
         }
     }

@@ -411,6 +411,7 @@ namespace Trough.Pages
 
                 //加载分区数据
                 mPartitionList = FtData.PartitionData.GetList();
+                mPartitionShowList.Clear();
                 foreach(var item in mPartitionList)
                 {
                     mPartitionShowList.Add(new PartitionShowInfo() { Data = item });
@@ -430,6 +431,7 @@ namespace Trough.Pages
 
                 //加载发酵设备
                 mFermentList = FtData.FermentData.GetList();
+                mFermentShowList.Clear();
                 // 发酵设备
                 if (mFermentList.Count > 0)
                 {

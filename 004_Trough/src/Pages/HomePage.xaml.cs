@@ -159,6 +159,7 @@ namespace Trough.Pages {
                     mChangePartition = true;
                 };
                 mPartitionList = PartitionData.GetList();
+                mPartitionShowList.Clear();
                 foreach (var item in mPartitionList) {
                     mPartitionShowList.Add(new PartitionShowInfo { Data = item });
                 }
@@ -171,6 +172,7 @@ namespace Trough.Pages {
 
                 //加载发酵罐
                 mFermentList = FermentData.GetList();
+                mFermentShowList.Clear();
                 if (mFermentList.Count > 0) {
                     foreach (var item in mFermentList) {
                         var showItem = new FermentShowInfo { Data = item };

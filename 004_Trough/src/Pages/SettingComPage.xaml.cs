@@ -44,6 +44,7 @@ namespace Trough.Pages
 				}
 				catch (Exception e)
 				{
+					TtUI.Toast.Show(e.Message);
 				}
 			};
 			EditCommand = new RelayCommand<ComModel>(data =>
@@ -57,6 +58,7 @@ namespace Trough.Pages
 				}
 				catch (Exception e)
 				{
+					TtUI.Toast.Show(e.Message);
 				}
 			});
 			DebugCommand = new RelayCommand<ComModel>(data =>
@@ -86,6 +88,7 @@ namespace Trough.Pages
 				}
 				catch (Exception e)
 				{
+					TtUI.Toast.Show(e.Message);
 				}
 			});
 			DeleteCommand = new RelayCommand<ComModel>(data =>
@@ -110,6 +113,7 @@ namespace Trough.Pages
 				}
 				catch (Exception e)
 				{
+					TtUI.Toast.Show(e.Message);
 				}
 			});
 		}

@@ -376,6 +376,7 @@ namespace Trough.Pages
                 vTitle.Content = "新增分区";
             }
             vNo.Content = mData.No;
+            vComId.SelectedIndex = -1;
             for (int i = 0; i < mCom.Count; i++)
             {
                 if (mCom[i].Id == mData.ComId)

@@ -41,6 +41,8 @@ namespace Trough.Pages
             this.Loaded += (w, t) =>
             {
                 mPartitionList = PartitionData.GetList();
+                mFeedList.Clear();
+                mWaterList.Clear();
                 foreach (TimingModel i in TimingData.GetList())
                 {
                     TimingShowInfo info = new TimingShowInfo();
@@ -57,7 +59,9 @@ namespace Trough.Pages
                         mWaterList.Add(info);
                     }
                 }
+                vFeedList.ItemsSource = null;
                 vFeedList.ItemsSource = mFeedList;
+                vWaterList.ItemsSource = null;
                 vWaterList.ItemsSource = mWaterList;
                 if (mFeedList.Count > 0) vFeedNoData.Visibility = Visibility.Hidden;
                 if (mWaterList.Count > 0) vWaterNoData.Visibility = Visibility.Hidden;
@@ -85,6 +89,13 @@ namespace Trough.Pages
                     }
                 };
                 mTimer.Start();
+            };
+            this.Unloaded += (w, t) =>
+            {
+                if (mTimer != null)
+                {
+                    mTimer.Stop();
+                }
             };
         }
 
