@@ -310,12 +310,12 @@ namespace Trough.Tests
         public void DemoSettingsSurviveInit()
         {
             CoreManager.DemoMode = true;
-            CoreManager.DemonParams = new CoreManager.DemoParamsInfo { Ph = 6.5 };
+            CoreManager.DemoParams = new CoreManager.DemoParamsInfo { Ph = 6.5 };
 
             CoreManager.Init();
 
             Assert.True(CoreManager.DemoMode);
-            Assert.Equal(6.5, CoreManager.DemonParams.Ph);
+            Assert.Equal(6.5, CoreManager.DemoParams.Ph);
             CoreManager.DemoMode = false;
         }
 

@@ -19,11 +19,11 @@ namespace FtCore
         public static void Init()
         {
             FtData.DataManager.InitDatabase();
-            mDemoMode = bool.Parse(FtData.ConfigData.GetOne("DEMO_MODE"));
-            string str = FtData.ConfigData.GetOne("DEMO_PARAMS");
-            if (!string.IsNullOrEmpty(str))
-                mDemoParams = JsonConvert.DeserializeObject<DemoParamsInfo>(str);
-            // Covers both an empty DEMO_PARAMS and JSON that deserialises to null, so DemonParams
+            mDemoMode = bool.Parse(FtData.ConfigData.GetOne(FtData.ConfigData.DEMO_MODE));
+            string json = FtData.ConfigData.GetOne(FtData.ConfigData.DEMO_PARAMS);
+            if (!string.IsNullOrEmpty(json))
+                mDemoParams = JsonConvert.DeserializeObject<DemoParamsInfo>(json);
+            // Covers both an empty DEMO_PARAMS and JSON that deserialises to null, so DemoParams
             // is never null after Init.
             if (mDemoParams == null)
                 mDemoParams = new DemoParamsInfo();
@@ -58,7 +58,7 @@ namespace FtCore
             FermentManager.Stop();
             TroughManager.Stop();
             do
-        {
+            {
             }
             while (TimingManager.IsRun() || FermentManager.IsRun() || TroughManager.IsRun());
             // NodeManager.Stop still needs connected I/O to switch outputs off, so it runs before
@@ -66,7 +66,7 @@ namespace FtCore
             NodeManager.Stop();
             DeviceManager.Stop();
             do
-        {
+            {
             }
             while (DeviceManager.IsRun());
         }
@@ -88,11 +88,11 @@ namespace FtCore
             set
             {
                 mDemoMode = value;
-                FtData.ConfigData.UpdateValue("DEMO_MODE", mDemoMode.ToString());
+                FtData.ConfigData.UpdateValue(FtData.ConfigData.DEMO_MODE, mDemoMode.ToString());
             }
         }
 
-        public static DemoParamsInfo DemonParams
+        public static DemoParamsInfo DemoParams
         {
             get
             {
@@ -103,7 +103,7 @@ namespace FtCore
             set
             {
                 mDemoParams = value;
-                FtData.ConfigData.UpdateValue("DEMO_PARAMS", JsonConvert.SerializeObject(mDemoParams));
+                FtData.ConfigData.UpdateValue(FtData.ConfigData.DEMO_PARAMS, JsonConvert.SerializeObject(mDemoParams));
             }
         }
     }

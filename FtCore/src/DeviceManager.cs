@@ -47,14 +47,13 @@ namespace FtCore
                             foreach (ComModel com in FtData.ComData.GetList(-1))
                             {
                                 mComs.Add(com.Id, com);
-                                // Kind 0 is an I/O module, 1 a signal collector and 2 a VFD. Any other
-                                // kind adds no driver, and the indexer on the next line then throws,
-                                // which abandons the rest of this rebuild.
-                                if (com.Kind == 0)
+                                // Any other kind adds no driver, and the indexer on the next line
+                                // then throws, which abandons the rest of this rebuild.
+                                if (com.Kind == FtData.ComData.KIND_CTRL)
                                     mDevices.Add(com.Id, new Zs());
-                                else if (com.Kind == 1)
+                                else if (com.Kind == FtData.ComData.KIND_SIGNAL)
                                     mDevices.Add(com.Id, new SignalCollecter());
-                                else if (com.Kind == 2)
+                                else if (com.Kind == FtData.ComData.KIND_SUB)
                                     mDevices.Add(com.Id, new V20());
                                 mDevices[com.Id].SetPortName(com.Com);
                                 mDevices[com.Id].Connect();

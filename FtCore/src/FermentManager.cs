@@ -14,9 +14,8 @@ namespace FtCore
     public class FermentManager
     {
         /// <summary>
-        /// Step values used by the sequence below: 0 starts a transition, 1 waits before closing
-        /// the outlet, 2 waits before starting the pump, 3 is done. STEP_OUT maps to 1 and
-        /// STEP_PUMP to 2.
+        /// Step values used by the sequence below: STEP_START starts a transition, STEP_OUT waits
+        /// before closing the outlet, STEP_PUMP waits before starting the pump, STEP_END is done.
         /// </summary>
         public const int STEP_START = 0;
         public const int STEP_OUT = 1;
@@ -70,9 +69,9 @@ namespace FtCore
                     // so no tank keeps running under settings that may have changed.
                     if (mUpdate)
                     {
-                        foreach (KeyValuePair<int, FermentTaskInfo> ferment1 in mFerment)
+                        foreach (KeyValuePair<int, FermentTaskInfo> ferment in mFerment)
                         {
-                            FermentModel data = ferment1.Value.Data;
+                            FermentModel data = ferment.Value.Data;
                             ++mLocks[data.ComId];
                             try
                             {
@@ -90,13 +89,13 @@ namespace FtCore
                             }
                         }
                         Dictionary<int, FermentTaskInfo> ferments = new Dictionary<int, FermentTaskInfo>();
-                        foreach (FermentModel allData in FermentData.GetList())
+                        foreach (FermentModel data in FermentData.GetList())
                         {
-                            if (!mLocks.ContainsKey(allData.ComId))
-                                mLocks[allData.ComId] = 0;
-                            ferments.Add(allData.Id, new FermentTaskInfo()
+                            if (!mLocks.ContainsKey(data.ComId))
+                                mLocks[data.ComId] = 0;
+                            ferments.Add(data.Id, new FermentTaskInfo()
                             {
-                                Data = allData
+                                Data = data
                             });
                         }
                         mFerment = ferments;
@@ -110,13 +109,13 @@ namespace FtCore
                     }
                     else
                     {
-                        foreach (KeyValuePair<int, FermentTaskInfo> ferment2 in mFerment)
+                        foreach (KeyValuePair<int, FermentTaskInfo> ferment in mFerment)
                         {
                             try
                             {
                                 if (!mIsRun)
                                     break;
-                                FermentTaskInfo ftask = ferment2.Value;
+                                FermentTaskInfo ftask = ferment.Value;
                                 // When the node is faulted, only the drive is coasted to a stop, and
                                 // only if it reports a speed. The outputs cannot be commanded through
                                 // a faulted node.
@@ -140,15 +139,15 @@ namespace FtCore
                                             {
                                                 if (ftask.Data.PressureAddr > 0)
                                                 {
-                                                    bool flag = false;
-                                                    if (signal.StatusDict.ContainsKey(ftask.Data.PressureAddr) && signal.StatusDict[ftask.Data.PressureAddr].State == 0)
+                                                    bool abnormal = false;
+                                                    if (signal.StatusDict.ContainsKey(ftask.Data.PressureAddr) && signal.StatusDict[ftask.Data.PressureAddr].State == SignalCollecter.SignalStatus.STATE_NORMAL)
                                                     {
                                                         if (signal.StatusDict[ftask.Data.PressureAddr].Data[0] > ftask.Data.PressureValue)
-                                                            flag = true;
+                                                            abnormal = true;
                                                     }
                                                     else
-                                                        flag = true;
-                                                    if (flag)
+                                                        abnormal = true;
+                                                    if (abnormal)
                                                     {
                                                         if (ftask.PressureOver)
                                                         {
@@ -171,17 +170,17 @@ namespace FtCore
                                                 }
                                                 if (ftask.Data.FlowAddr > 0)
                                                 {
-                                                    bool flag = false;
-                                                    if (signal.StatusDict.ContainsKey(ftask.Data.FlowAddr) && signal.StatusDict[ftask.Data.FlowAddr].State == 0)
+                                                    bool abnormal = false;
+                                                    if (signal.StatusDict.ContainsKey(ftask.Data.FlowAddr) && signal.StatusDict[ftask.Data.FlowAddr].State == SignalCollecter.SignalStatus.STATE_NORMAL)
                                                     {
                                                         // Flow is abnormal when it is below the limit, while
                                                         // pressure is abnormal when it is above its limit.
                                                         if (signal.StatusDict[ftask.Data.FlowAddr].Data[0] < ftask.Data.FlowValue)
-                                                            flag = true;
+                                                            abnormal = true;
                                                     }
                                                     else
-                                                        flag = true;
-                                                    if (flag)
+                                                        abnormal = true;
+                                                    if (abnormal)
                                                     {
                                                         if (ftask.FlowOver)
                                                         {
@@ -212,12 +211,12 @@ namespace FtCore
                                     }
                                     else if (!ftask.ToWork)
                                         continue;
-                                    // A start or stop request restarts the sequence from step 0, even
-                                    // in the middle of an earlier transition.
+                                    // A start or stop request restarts the sequence from STEP_START,
+                                    // even in the middle of an earlier transition.
                                     if (ftask.UpdateWork)
                                     {
                                         ftask.ToWork = true;
-                                        ftask.Step = 0;
+                                        ftask.Step = STEP_START;
                                         ftask.UpdateWork = false;
                                     }
                                     if (ftask.ToWork)
@@ -226,9 +225,9 @@ namespace FtCore
                                         {
                                             // Start order: open the outlet, wait OutTime seconds, then
                                             // start the pump and drive, so the pump never runs against
-                                            // a closed outlet. Step 2 is reached even when OutNum is
-                                            // 0, which still waits OutTime.
-                                            if (ftask.Step == 0)
+                                            // a closed outlet. STEP_PUMP is reached even when OutNum
+                                            // is 0, which still waits OutTime.
+                                            if (ftask.Step == STEP_START)
                                             {
                                                 ++mLocks[ftask.Data.ComId];
                                                 try
@@ -241,9 +240,9 @@ namespace FtCore
                                                     --mLocks[ftask.Data.ComId];
                                                 }
                                                 ftask.NextTime = DateTime.Now.AddSeconds(ftask.Data.OutTime);
-                                                ftask.Step = 2;
+                                                ftask.Step = STEP_PUMP;
                                             }
-                                            else if (ftask.Step == 2 && ftask.NextTime < DateTime.Now)
+                                            else if (ftask.Step == STEP_PUMP && ftask.NextTime < DateTime.Now)
                                             {
                                                 ++mLocks[ftask.Data.ComId];
                                                 try
@@ -256,10 +255,10 @@ namespace FtCore
                                                 {
                                                     --mLocks[ftask.Data.ComId];
                                                 }
-                                                ftask.Step = 3;
+                                                ftask.Step = STEP_END;
                                             }
                                         }
-                                        else if (ftask.Step == 0)
+                                        else if (ftask.Step == STEP_START)
                                         {
                                             // A pump output shared with another running tank on the
                                             // same module is left on. The sequence then ends without
@@ -280,15 +279,15 @@ namespace FtCore
                                                 if (ftask.Data.OutNum > 0)
                                                 {
                                                     ftask.NextTime = DateTime.Now.AddSeconds(ftask.Data.OutTime);
-                                                    ftask.Step = 1;
+                                                    ftask.Step = STEP_OUT;
                                                 }
                                                 else
-                                                    ftask.Step = 3;
+                                                    ftask.Step = STEP_END;
                                             }
                                             else
-                                                ftask.Step = 3;
+                                                ftask.Step = STEP_END;
                                         }
-                                        else if (ftask.Step == 1 && ftask.NextTime < DateTime.Now)
+                                        else if (ftask.Step == STEP_OUT && ftask.NextTime < DateTime.Now)
                                         {
                                             if (canClose(ftask.Data.Id, ftask.Data.OutNum))
                                             {
@@ -302,9 +301,9 @@ namespace FtCore
                                                     --mLocks[ftask.Data.ComId];
                                                 }
                                             }
-                                            ftask.Step = 3;
+                                            ftask.Step = STEP_END;
                                         }
-                                        if (ftask.Step == 3)
+                                        if (ftask.Step == STEP_END)
                                             ftask.ToWork = false;
                                     }
                                 }
@@ -326,17 +325,17 @@ namespace FtCore
         /// </summary>
         private static bool canClose(int id, int num)
         {
-            bool flag = true;
+            bool free = true;
             FermentTaskInfo fermentTaskInfo = mFerment[id];
             foreach (KeyValuePair<int, FermentTaskInfo> ferment in mFerment)
             {
                 if (ferment.Value.Data.Id != id && ferment.Value.IsWork && ferment.Value.Data.ComId == fermentTaskInfo.Data.ComId && ferment.Value.Data.Addr == fermentTaskInfo.Data.Addr && (ferment.Value.Data.OutNum == num || ferment.Value.Data.PumpNum == num))
                 {
-                    flag = false;
+                    free = false;
                     break;
                 }
             }
-            return flag;
+            return free;
         }
 
         public static void Start()
@@ -412,9 +411,9 @@ namespace FtCore
             try
             {
                 FermentModel data = mFerment[id].Data;
-                Com io = DeviceManager.GetIo(data.ComId);
+                OutInput io = DeviceManager.GetIo(data.ComId);
                 NodeTask.NodeInfo node = NodeManager.GetNode(data.ComId, data.Addr);
-                if (!io.IsConnect || (io as OutInput).IsFault(data.Addr) || !node.IsShake || node.IsStop)
+                if (!io.IsConnect || io.IsFault(data.Addr) || !node.IsShake || node.IsStop)
                     return true;
             }
             catch (Exception) { }
@@ -423,15 +422,15 @@ namespace FtCore
 
         public static bool IsSubFault(int id)
         {
-            bool flag = false;
+            bool fault = false;
             try
             {
                 FermentModel data = mFerment[id].Data;
                 if (data.SubId > 0 && data.VfdAddr > 0)
-                    flag = DeviceManager.GetVfd(data.SubId).IsFault(data.VfdAddr);
+                    fault = DeviceManager.GetVfd(data.SubId).IsFault(data.VfdAddr);
             }
             catch (Exception) { }
-            return flag;
+            return fault;
         }
 
         /// <summary>

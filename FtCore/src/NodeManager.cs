@@ -19,11 +19,11 @@ namespace FtCore
         /// </summary>
         public static void UpdateNode()
         {
-            foreach (KeyValuePair<int, NodeTask> keyValuePair in mTask)
-                keyValuePair.Value.Stop();
+            foreach (KeyValuePair<int, NodeTask> task in mTask)
+                task.Value.Stop();
             mTask.Clear();
             List<PartitionModel> partitions = PartitionData.GetList();
-            List<FermentModel> allData = FermentData.GetList();
+            List<FermentModel> ferments = FermentData.GetList();
             foreach (PartitionModel partitionModel in partitions)
             {
                 if (!mTask.ContainsKey(partitionModel.ComId))
@@ -40,7 +40,7 @@ namespace FtCore
                     ++mTask[partitionModel.ComId].Nodes[troughInfo.Addr].UseCount;
                 }
             }
-            foreach (FermentModel fermentModel in allData)
+            foreach (FermentModel fermentModel in ferments)
             {
                 if (!mTask.ContainsKey(fermentModel.ComId))
                     mTask[fermentModel.ComId] = new NodeTask()
@@ -51,8 +51,8 @@ namespace FtCore
                     mTask[fermentModel.ComId].Nodes[fermentModel.Addr] = new NodeTask.NodeInfo();
                 ++mTask[fermentModel.ComId].Nodes[fermentModel.Addr].UseCount;
             }
-            foreach (KeyValuePair<int, NodeTask> keyValuePair in mTask)
-                keyValuePair.Value.Start();
+            foreach (KeyValuePair<int, NodeTask> task in mTask)
+                task.Value.Start();
         }
 
         /// <summary>
@@ -61,11 +61,11 @@ namespace FtCore
         /// </summary>
         public static void Stop()
         {
-            foreach (KeyValuePair<int, NodeTask> keyValuePair in mTask)
+            foreach (KeyValuePair<int, NodeTask> task in mTask)
             {
-                keyValuePair.Value.Stop();
-                OutInput io = DeviceManager.GetIo(keyValuePair.Value.ComId);
-                foreach (KeyValuePair<int, NodeTask.NodeInfo> node in keyValuePair.Value.Nodes)
+                task.Value.Stop();
+                OutInput io = DeviceManager.GetIo(task.Value.ComId);
+                foreach (KeyValuePair<int, NodeTask.NodeInfo> node in task.Value.Nodes)
                 {
                     if (!node.Value.IsStop)
                         io.CloseAllNum(node.Key);

@@ -41,71 +41,71 @@ namespace FtCore
                 try
                 {
                     OutInput outInput = DeviceManager.GetIo(ComId);
-                    foreach (KeyValuePair<int, NodeInfo> mNode in mNodes)
+                    foreach (KeyValuePair<int, NodeInfo> node in mNodes)
                     {
                         if (!mIsRun)
                             break;
-                        if (!mNode.Value.IsStop)
+                        if (!node.Value.IsStop)
                         {
                             // Waits while a manager is writing outputs on this port, so polls do
                             // not interleave with those writes.
                             while (TroughManager.IsLocked(ComId) || FermentManager.IsLocked(ComId))
                                 Thread.Sleep(200);
-                            if (!mNode.Value.IsShake)
+                            if (!node.Value.IsShake)
                             {
                                 if (outInput.IsConnect)
                                 {
                                     // The first contact switches all outputs off, so a module
                                     // starts from a known state before anything drives it.
-                                    if (outInput.CloseAllNum(mNode.Key))
+                                    if (outInput.CloseAllNum(node.Key))
                                     {
-                                        mNode.Value.IsShake = true;
-                                        mNode.Value.FaultCount = 0;
+                                        node.Value.IsShake = true;
+                                        node.Value.FaultCount = 0;
                                     }
                                     else
-                                        ++mNode.Value.FaultCount;
+                                        ++node.Value.FaultCount;
                                 }
                             }
                             else
                             {
-                                // Inputs are queried every 1 s (INPUT_GAP) and output state every
-                                // 5 s (NUM_GAP). A success on either query resets the fault count.
-                                if (mNode.Value.InputTime.AddMilliseconds(1000.0) < DateTime.Now)
+                                // Inputs are queried every INPUT_GAP ms and output state every
+                                // NUM_GAP ms. A success on either query resets the fault count.
+                                if (node.Value.InputTime.AddMilliseconds(INPUT_GAP) < DateTime.Now)
                                 {
                                     if (outInput.IsConnect)
                                     {
-                                        if (outInput.QueryInput(mNode.Key))
+                                        if (outInput.QueryInput(node.Key))
                                         {
-                                            mNode.Value.FaultCount = 0;
+                                            node.Value.FaultCount = 0;
                                         }
                                         else
                                         {
-                                            ++mNode.Value.FaultCount;
+                                            ++node.Value.FaultCount;
                                         }
                                     }
-                                    mNode.Value.InputTime = DateTime.Now;
+                                    node.Value.InputTime = DateTime.Now;
                                 }
-                                if (mNode.Value.NumTime.AddMilliseconds(5000.0) < DateTime.Now)
+                                if (node.Value.NumTime.AddMilliseconds(NUM_GAP) < DateTime.Now)
                                 {
                                     if (outInput.IsConnect)
                                     {
-                                        if (outInput.QueryNum(mNode.Key))
+                                        if (outInput.QueryNum(node.Key))
                                         {
-                                            mNode.Value.FaultCount = 0;
+                                            node.Value.FaultCount = 0;
                                         }
                                         else
                                         {
-                                            ++mNode.Value.FaultCount;
+                                            ++node.Value.FaultCount;
                                         }
                                     }
-                                    mNode.Value.NumTime = DateTime.Now;
+                                    node.Value.NumTime = DateTime.Now;
                                 }
                             }
                         }
                         // Six failures with no success between them stop the node. A stopped node
                         // is no longer polled until NodeManager.StartNode clears it.
-                        if (mNode.Value.FaultCount > 5)
-                            mNode.Value.IsStop = true;
+                        if (node.Value.FaultCount > FAULT_NUM)
+                            node.Value.IsStop = true;
                     }
                 }
                 catch (Exception) { }

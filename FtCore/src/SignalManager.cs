@@ -50,29 +50,29 @@ namespace FtCore
                                     {
                                         ComId = ferment.SignalId,
                                         Addr = ferment.PressureAddr,
-                                        Kind = 0
+                                        Kind = SignalInfo.KIND_PRESSURE
                                     });
                                 if (ferment.FlowAddr > 0)
                                     mSignals.Add(new SignalInfo()
                                     {
                                         ComId = ferment.SignalId,
                                         Addr = ferment.FlowAddr,
-                                        Kind = 1
+                                        Kind = SignalInfo.KIND_FLOW
                                     });
                             }
                         }
                         mUpdate = false;
                     }
                     // A failing collector skips only its own sensor; the rest are still read.
-                    foreach (SignalInfo mSignal in mSignals)
+                    foreach (SignalInfo info in mSignals)
                     {
                         try
                         {
-                            SignalCollecter signal = DeviceManager.GetSignal(mSignal.ComId);
-                            if (mSignal.Kind == 0)
-                                signal.GetPressure(mSignal.Addr);
-                            else if (mSignal.Kind == 1)
-                                signal.GetFlow(mSignal.Addr);
+                            SignalCollecter signal = DeviceManager.GetSignal(info.ComId);
+                            if (info.Kind == SignalInfo.KIND_PRESSURE)
+                                signal.GetPressure(info.Addr);
+                            else if (info.Kind == SignalInfo.KIND_FLOW)
+                                signal.GetFlow(info.Addr);
                         }
                         catch (Exception) { }
                     }

@@ -27,15 +27,15 @@ namespace Trough.Dialogs
 
             this.Loaded += (w, t) =>
              {
-                 vPh.Content = CoreManager.DemonParams.Ph;
+                 vPh.Content = CoreManager.DemoParams.Ph;
              };
 
             // The same object is assigned back to the property, presumably so its setter runs and
             // the changed value is persisted or propagated.
             vPh.CustomHandle += (w, t) =>
              {
-                 CoreManager.DemonParams.Ph = t;
-                 CoreManager.DemonParams = CoreManager.DemonParams;
+                 CoreManager.DemoParams.Ph = t;
+                 CoreManager.DemoParams = CoreManager.DemoParams;
              };
         }
     }

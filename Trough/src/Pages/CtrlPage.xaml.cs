@@ -1098,7 +1098,7 @@ namespace Trough.Pages
                 foreach (var fr in mFermentShowList)
                 {
                     fr.DemoMode = FtCore.CoreManager.DemoMode;
-                    fr.DemoPh = FtCore.CoreManager.DemonParams.Ph;
+                    fr.DemoPh = FtCore.CoreManager.DemoParams.Ph;
 
                     fr.IsWork = FtCore.FermentManager.IsWork(fr.Data.Id);
                     // The fault button shows when either the cart or its sub-device reports a
