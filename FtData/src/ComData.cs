@@ -88,13 +88,13 @@ namespace FtData
             // through ComId.
             var db = GetDb();
             // 发酵罐串口
-            var sum1 = db.Queryable<FermentModel>().Where(t => t.ComId == id).Count();
+            var fermentCount = db.Queryable<FermentModel>().Where(t => t.ComId == id).Count();
             // 分区串口
-            var sum2 = db.Queryable<PartitionModel>().Where(t => t.ComId == id).Count();
+            var partitionCount = db.Queryable<PartitionModel>().Where(t => t.ComId == id).Count();
 
             // Only ports referenced by neither table may be deleted; custom switches and tank
             // SubId are not counted here.
-            if (sum1 + sum2 == 0)
+            if (fermentCount + partitionCount == 0)
             {
                 return true;
             }

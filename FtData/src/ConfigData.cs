@@ -43,7 +43,7 @@ namespace FtData
             list.Add(new ConfigModel()
             {
                 Key = DB_VERSION,
-                Value = DataManager.VERSON_NO.ToString(),
+                Value = DataManager.VERSION_NO.ToString(),
             });
             list.Add(new ConfigModel()
             {

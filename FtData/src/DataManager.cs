@@ -17,7 +17,7 @@ namespace FtData
         /// <summary>
         /// 当前数据库版本
         /// </summary>
-        public const int VERSON_NO = 6;
+        public const int VERSION_NO = 6;
 
         /// <summary>
         /// 检查和创建数据库
@@ -105,10 +105,10 @@ namespace FtData
                 db.Ado.ExecuteCommand("update timing_record set EndTime = StartTime+Run;");
             }
             // Stamps the version last so a failed step runs again on the next start.
-            if(old != VERSON_NO)
+            if(old != VERSION_NO)
             {
                 // 更新数据库版本
-                ConfigData.UpdateValue(ConfigData.DB_VERSION, VERSON_NO.ToString());
+                ConfigData.UpdateValue(ConfigData.DB_VERSION, VERSION_NO.ToString());
             }
         }
         /// <summary>

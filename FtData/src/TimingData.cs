@@ -28,14 +28,14 @@ namespace FtData
         /// <summary>
         /// 查询分区定时
         /// </summary>
-        /// <param name="parition"></param>
+        /// <param name="partition"></param>
         /// <param name="operation"></param>
         /// <returns></returns>
-        public static List<TimingModel> GetListByPartition(int parition, int operation)
+        public static List<TimingModel> GetListByPartition(int partition, int operation)
         {
             // No sort is applied, so order is whatever SQLite returns.
             return GetDb().Queryable<TimingModel>()
-                .Where(t => t.PartitionId == parition && t.Operation == operation)
+                .Where(t => t.PartitionId == partition && t.Operation == operation)
                 .ToList();
         }
         /// <summary>

@@ -128,8 +128,7 @@ namespace PriteZo
                     {
                         Modbus.Device.ModbusSerialMaster master = Modbus.Device.ModbusSerialMaster.CreateRtu(Port);
                         master.Transport.ReadTimeout = TIMEOUT; //修改超时时间
-                        // Register 52 is an all-outputs switch: 0 turns all off, 1 (line 964)
-                        // turns all on.
+                        // Register 52 is an all-outputs switch: 0 turns all off, 1 turns all on.
                         master.WriteSingleRegister((Byte)addr, 52, 0);
                         if (mNumStatus.ContainsKey(addr))
                         {

@@ -1,4 +1,3 @@
-using FtData.Models;
 using SqlSugar;
 
 namespace FtData.Models
