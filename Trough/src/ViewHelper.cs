@@ -10,22 +10,22 @@ namespace Trough
         /// <summary>
         /// 获取组件类型
         /// </summary>
-        /// <param name="brand">商标</param>
+        /// <param name="kind">组件类型</param>
         /// <returns>组件类型</returns>
-        public static string GetComKind( int brand )
+        public static string GetComKind( int kind )
         {
-            // Values other than 0, 1 and 2 match no case and yield an empty string, so callers get
-            // a blank label rather than an exception.
+            // Other values match no case and yield an empty string, so callers get a blank label
+            // rather than an exception.
             string _Result = string.Empty ;
-            switch ( brand )
+            switch ( kind )
             {
-                case 0 :
+                case FtData.ComData.KIND_CTRL :
                     _Result = "控制" ;
                     break ;
-                case 1 :
+                case FtData.ComData.KIND_SIGNAL :
                     _Result = "信号" ;
                     break ;
-                case 2 :
+                case FtData.ComData.KIND_SUB :
                     _Result = "辅控" ;
                     break ;
             }
@@ -40,14 +40,14 @@ namespace Trough
         /// <returns>操作名称</returns>
         public static string GetTimingOperation( int operation )
         {
-            // Only 0 and 1 have labels; any other operation code returns an empty string.
+            // Only feed and water have labels; any other operation code returns an empty string.
             string _Result = string.Empty ;
             switch ( operation )
             {
-                case 0 :
+                case FtData.TimingData.OPERATION_FEED :
                     _Result = "喂料" ;
                     break ;
-                case 1 :
+                case FtData.TimingData.OPERATION_WATER :
                     _Result = "喂水" ;
                     break ;
             }

@@ -90,9 +90,9 @@ namespace Trough.Dialogs
             {
                 SignalCollecter signal = DeviceManager.GetSignal(mData.SignalId);
                 vPressure.Visibility = Visibility.Visible;
-                // A value is shown only when the address has an entry with State 0; otherwise a
-                // dash is shown.
-                if (signal.StatusDict.ContainsKey(mData.PressureAddr) && signal.StatusDict[mData.PressureAddr].State == 0)
+                // A value is shown only when the address has an entry with STATE_NORMAL; otherwise
+                // a dash is shown.
+                if (signal.StatusDict.ContainsKey(mData.PressureAddr) && signal.StatusDict[mData.PressureAddr].State == SignalCollecter.SignalStatus.STATE_NORMAL)
                 {
                     vPressure.Text = string.Format("压力：{0:f3}MPa", signal.StatusDict[mData.PressureAddr].Data[0]);
                 }
@@ -110,7 +110,7 @@ namespace Trough.Dialogs
             {
                 SignalCollecter signal = DeviceManager.GetSignal(mData.SignalId);
                 vFlow.Visibility = Visibility.Visible;
-                if (signal.StatusDict.ContainsKey(mData.FlowAddr) && signal.StatusDict[mData.FlowAddr].State == 0)
+                if (signal.StatusDict.ContainsKey(mData.FlowAddr) && signal.StatusDict[mData.FlowAddr].State == SignalCollecter.SignalStatus.STATE_NORMAL)
                 {
                     // Data[0] holds the flow value and Data[5] the unit code passed to
                     // GetFlowUnit.

@@ -34,14 +34,13 @@ namespace Trough.Dialogs
                 if (com.StatusDict.ContainsKey(addr))
                 {
                     var td = com.StatusDict[addr];
-                    // State 2 means the port is not connected and state 1 means a read timeout.
-                    // Any other state is treated as valid data.
-                    if (td.State == 2)
+                    // Any state other than STATE_COM and STATE_TIMEOUT is treated as valid data.
+                    if (td.State == PriteZo.SignalCollecter.SignalStatus.STATE_COM)
                     {
                         Toast.Show("串口未连接");
                         return;
                     }
-                    else if (td.State == 1)
+                    else if (td.State == PriteZo.SignalCollecter.SignalStatus.STATE_TIMEOUT)
                     {
                         Toast.Show("读取超时");
                         return;
@@ -81,12 +80,12 @@ namespace Trough.Dialogs
                 if (com.StatusDict.ContainsKey(addr))
                 {
                     var td = com.StatusDict[addr];
-                    if (td.State == 2)
+                    if (td.State == PriteZo.SignalCollecter.SignalStatus.STATE_COM)
                     {
                         Toast.Show("串口未连接");
                         return;
                     }
-                    else if (td.State == 1)
+                    else if (td.State == PriteZo.SignalCollecter.SignalStatus.STATE_TIMEOUT)
                     {
                         Toast.Show("读取超时");
                         return;

@@ -159,7 +159,7 @@ namespace Trough.Pages
         {
             private bool mIsFeed;
             private bool mIsWater;
-            private bool mWaterIsLevel;
+            private bool mIsWaterLevel;
             private bool mIsFeedLevel;
 
             private Visibility mFaultStatus;
@@ -191,11 +191,11 @@ namespace Trough.Pages
             {
                 get
                 {
-                    return mWaterIsLevel;
+                    return mIsWaterLevel;
                 }
                 set
                 {
-                    SetProperty(ref mWaterIsLevel, value);
+                    SetProperty(ref mIsWaterLevel, value);
                 }
             }
             public bool IsFeedLevel
@@ -488,9 +488,9 @@ namespace Trough.Pages
                     {
                         var data = mPartitionList[vPartitionList.SelectedIndex];
                         Dialogs.TimingSave dlg = new Dialogs.TimingSave();
-                        // Operation 0 marks a feed timing. The same value selects feed timings in
-                        // loadFeedTiming and in the delete handler.
-                        dlg.SetData(new FtData.Models.TimingModel() { Operation = 0, PartitionId = data.Id }, data);
+                        // OPERATION_FEED marks a feed timing. The same value selects feed timings
+                        // in loadFeedTiming and in the delete handler.
+                        dlg.SetData(new FtData.Models.TimingModel() { Operation = FtData.TimingData.OPERATION_FEED, PartitionId = data.Id }, data);
                         dlg.DataChanged += () =>
                         {
                             // The dialog raises DataChanged after saving. The flag makes the next
@@ -515,8 +515,8 @@ namespace Trough.Pages
                     {
                         var data = mPartitionList[vPartitionList.SelectedIndex];
                         Dialogs.TimingSave dlg = new Dialogs.TimingSave();
-                        // Operation 1 marks a water timing, matching loadWaterTiming.
-                        dlg.SetData(new FtData.Models.TimingModel() { Operation = 1, PartitionId = data.Id }, data);
+                        // OPERATION_WATER marks a water timing, matching loadWaterTiming.
+                        dlg.SetData(new FtData.Models.TimingModel() { Operation = FtData.TimingData.OPERATION_WATER, PartitionId = data.Id }, data);
                         dlg.DataChanged += () =>
                         {
                             mChangeWaterTiming = true;
@@ -757,7 +757,7 @@ namespace Trough.Pages
                         dlg.SetData(data, pdata);
                         dlg.DataChanged += () =>
                         {
-                            if(data.Operation == 0)
+                            if(data.Operation == FtData.TimingData.OPERATION_FEED)
                             {
                                 mChangeFeedTiming = true;
                             }
@@ -784,15 +784,15 @@ namespace Trough.Pages
                     if (TtUI.Choose.Show("确认删除？") == MessageBoxResult.OK)
                     {
                         // The scheduler is refreshed after the delete, so it stops using the
-                        // removed timing. Only the list matching the timing's Operation, 0 or 1,
-                        // is reloaded.
+                        // removed timing. Only the list matching the timing's Operation is
+                        // reloaded.
                         FtData.TimingData.ToDelete(data.Id);
                         FtCore.TimingManager.Update();
-                        if (data.Operation == 0)
+                        if (data.Operation == FtData.TimingData.OPERATION_FEED)
                         {
                             mChangeFeedTiming = true;
                         }
-                        else if (data.Operation == 1)
+                        else if (data.Operation == FtData.TimingData.OPERATION_WATER)
                         {
                             mChangeWaterTiming = true;
                         }
@@ -932,7 +932,7 @@ namespace Trough.Pages
                     {
                         mTroughList.Clear();
 
-                        var SelectedData = mPartitionList[vPartitionList.SelectedIndex];
+                        var selectedData = mPartitionList[vPartitionList.SelectedIndex];
 
                         foreach (var item in mPartitionList[vPartitionList.SelectedIndex].TroughList)
                         {
@@ -950,12 +950,12 @@ namespace Trough.Pages
                         int ifIndex = 0;
                         foreach (var fr in mFermentList)
                         {
-                            if (SelectedData.FermentList.Contains(fr.Id))
+                            if (selectedData.FermentList.Contains(fr.Id))
                             {
                                 mPartitionFerment.Add(fr);
                                 vPartitionFerment.Items.Add(fr.CustomName);
                                 ifIndex++;
-                                if (fr.Id == SelectedData.FermentId)
+                                if (fr.Id == selectedData.FermentId)
                                 {
                                     selIndex = ifIndex;
                                 }
@@ -1014,12 +1014,12 @@ namespace Trough.Pages
         void loadFeedTiming()
         {
             // Does nothing without a selected partition. The list is cleared and reloaded from
-            // storage for the selected partition with Operation 0.
+            // storage for the selected partition with OPERATION_FEED.
             if (vPartitionList.SelectedIndex > -1)
             {
                 var pdata = mPartitionList[vPartitionList.SelectedIndex];
                 mFeedTimingList.Clear();
-                var templist = FtData.TimingData.GetListByPartition(pdata.Id, 0);
+                var templist = FtData.TimingData.GetListByPartition(pdata.Id, FtData.TimingData.OPERATION_FEED);
                 foreach (var item in templist)
                 {
                     TimingShowInfo info = new TimingShowInfo() { Data = item };
@@ -1031,12 +1031,12 @@ namespace Trough.Pages
         }
         void loadWaterTiming()
         {
-            // Same as loadFeedTiming, for Operation 1 water timings.
+            // Same as loadFeedTiming, for OPERATION_WATER timings.
             if (vPartitionList.SelectedIndex > -1)
             {
                 var pdata = mPartitionList[vPartitionList.SelectedIndex];
                 mWaterTimingList.Clear();
-                var templist = FtData.TimingData.GetListByPartition(pdata.Id, 1);
+                var templist = FtData.TimingData.GetListByPartition(pdata.Id, FtData.TimingData.OPERATION_WATER);
                 foreach (var item in templist)
                 {
                     TimingShowInfo info = new TimingShowInfo() { Data = item };
@@ -1054,16 +1054,16 @@ namespace Trough.Pages
             // in fault shows "2". The badge is hidden at 0.
             foreach (var tp in mPartitionShowList)
             {
-                int i1 = 0;
+                int faultNum = 0;
                 foreach(var tg in tp.Data.TroughList)
                 {
                     if (FtCore.TroughManager.IsFault(tp.Data.No, tg.No))
                     {
-                        i1++;
+                        faultNum++;
                     }
                 }
-                tp.FaultNum = i1;
-                tp.FaultStatus = i1 > 0 ? Visibility.Visible : Visibility.Collapsed;
+                tp.FaultNum = faultNum;
+                tp.FaultStatus = faultNum > 0 ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -1165,7 +1165,7 @@ namespace Trough.Pages
             // trough to leave out, so a caller can ask whether the cart would still have an outlet
             // once that trough closes. With the defaults, only a trough numbered 0 in a partition
             // numbered 0 would be left out. A cart id that no partition lists always gives false.
-            bool t = false;
+            bool open = false;
             foreach(var tp in mPartitionList)
             {
                 if (tp.FermentList.Contains(id))
@@ -1178,16 +1178,16 @@ namespace Trough.Pages
                         // 判断该料槽的下水口是否打开
                         if (FtCore.TroughManager.IsWater(tp.No, tr.No))
                         {
-                            t = true;
+                            open = true;
                             break;
                         }
                     }
                 }
                 // The inner break only leaves the trough loop, so this second break is what stops
                 // the partition scan after the first hit.
-                if (t) break;
+                if (open) break;
             }
-            return t;
+            return open;
         }
     }
 }

@@ -65,21 +65,21 @@ namespace Trough.Pages
 			{
 				try
 				{
-					// Only Kind values 0, 1 and 2 open a debug dialog; any other value does
+					// Only the three known kinds open a debug dialog; any other value does
 					// nothing.
-					if (data.Kind == 1)
+					if (data.Kind == ComData.KIND_SIGNAL)
 					{
 						var dlg = new SignalDebug();
 						dlg.SetData(data);
 						dlg.ShowDialog();
 					}
-					else if (data.Kind == 0)
+					else if (data.Kind == ComData.KIND_CTRL)
 					{
 						var dlg = new ZsDebug();
 						dlg.SetData(data);
 						dlg.ShowDialog();
 					}
-					else if (data.Kind == 2)
+					else if (data.Kind == ComData.KIND_SUB)
 					{
 						var dlg = new SubDebug();
 						dlg.SetData(data);

@@ -39,16 +39,16 @@ namespace Trough.Pages
 		}
 		private void loadData()
 		{
-			int a;
-			var t = FtData.LogData.GetPage(mPage, SIZE, out a);
+			int count;
+			var list = FtData.LogData.GetPage(mPage, SIZE, out count);
 			// Integer division truncates toward zero, so zero entries still gives one page; 41
 			// entries gives 40/20+1 = 3.
-			mTotalPage = (a - 1) / SIZE + 1;
+			mTotalPage = (count - 1) / SIZE + 1;
 			vPage.Text = string.Format("{0}/{1}", mPage, mTotalPage);
 			// Clearing ItemsSource first makes the grid rebind even when the same collection
 			// instance comes back.
 			vList.ItemsSource = null;
-			vList.ItemsSource = t;
+			vList.ItemsSource = list;
 		}
 	}
 }

@@ -48,13 +48,12 @@ namespace Trough.Pages
                     TimingShowInfo info = new TimingShowInfo();
                     info.Data = i;
                     info.ToPartitionNo(mPartitionList);
-                    // Operation 0 is feeding and 1 is watering; other values are shown in neither
-                    // list.
-                    if (i.Operation == 0)
+                    // Other operation values are shown in neither list.
+                    if (i.Operation == TimingData.OPERATION_FEED)
                     {
                         mFeedList.Add(info);
                     }
-                    else if(i.Operation == 1)
+                    else if(i.Operation == TimingData.OPERATION_WATER)
                     {
                         mWaterList.Add(info);
                     }
